@@ -14,14 +14,11 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using BRIVERIAPluginInterface;
 using BRIVERIAPluginInterface.CustomControls.QuickTips;
-using BriveriaDataInsights;
-using BriveriaDataInsights.Utility;
 using TaldeNo.MainPage.Elements;
 using TaldeNo.Managers;
 using TaldeNo.Helpers;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using BRIVERIAPluginInterface.CustomControls.MessageWindow;
 using Newtonsoft.Json.Linq;
 using System.Management;
 using Microsoft.IdentityModel.Tokens;
@@ -30,7 +27,6 @@ using Windows.System;
 using System.Xaml;
 using Microsoft.Win32;
 using BRIVERIAPluginInterface.CustomControls.LoadingView;
-using BRIVERIAPluginInterface.CustomControls.Toast;
 
 namespace TaldeNo
 {

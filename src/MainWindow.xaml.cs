@@ -13,24 +13,16 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using BriveriaDataInsights;
 using Microsoft.Toolkit.Uwp.Notifications;
 using Newtonsoft.Json.Linq;
 using BRIVERIAPluginInterface;
 using BRIVERIAPluginInterface.CustomControls.LoadingView;
 using BRIVERIAPluginInterface.CustomControls.QuickTips;
-using BRIVERIAPluginInterface.CustomControls.SystemDialog;
 using TaldeNo.BI;
 using TaldeNo.Helpers;
 using TaldeNo.MainPage.Elements;
-using TaldeNo.PluginCommandHelper;
 using TaldeNo.Managers;
-using GiftBox.Common.Hello;
 using System.Net.Http;
-using TaldeNo.MainPage.CustomControls.SystemDialog;
-using TaldeNo.Sku;
-using BRIVERIAPluginInterface.CustomControls.BriveriaButton;
-using BRIVERIAPluginInterface.CustomControls.Notify;
 
 namespace TaldeNo
 {

@@ -1,4 +1,3 @@
-using BriveriaATKWMI_WinRT_NB;
 using Microsoft.Win32;
 using TaldeNo.Managers;
 using System;

@@ -1,4 +1,3 @@
-using TaldeNo.PreloadPage;
 using Newtonsoft.Json;
 using System;
 using System.Diagnostics;

@@ -13,8 +13,6 @@ using System.Windows.Threading;
 using Windows.Devices.Enumeration;
 using Windows.Storage;
 using Microsoft.Toolkit.Uwp.Notifications;
-using TaldeNo.UserControls;
-using TaldeNo.Windows;
 using Windows.Foundation.Collections;
 using Windows.ApplicationModel;
 using Windows.UI.Notifications;

@@ -7,9 +7,7 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Windows.Controls;
 using BRIVERIAPluginInterface.CustomControls.CustomScrollViewer;
-using TaldeNo.Dialog.Elements;
 using System.Diagnostics;
-using BRIVERIAPluginInterface.Dialog;
 using BRIVERIAPluginInterface;
 using System.Windows.Input;
 

@@ -7,8 +7,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Controls;
 
-using TaldeNo.Dialog.Elements;
-using BRIVERIAPluginInterface.Dialog;
 using TaldeNo.Managers;
 
 namespace TaldeNo.MainPage.Elements
