@@ -86,7 +86,7 @@ namespace TaldeNo
             int pluginID,
             string pluginName,
             JObject jsonIconPath,
-            EventHandler clickEventHandler
+            EventHandler clickEventHandler = null
             )
         {
             // Only 0 (light) and 1 (dark) are supported; any other value leaves the item unchanged

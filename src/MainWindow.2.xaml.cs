@@ -641,7 +641,7 @@ namespace TaldeNo
             });
         }
 
-        private void ShowLoadingPage(int style, string loadingText, bool isPluginCall = false, [CallerMemberName] string memberName = "", [CallerLineNumber] int sourceLineNumber = 0)
+        private void ShowLoadingPage(int style, string loadingText = "", bool isPluginCall = false, [CallerMemberName] string memberName = "", [CallerLineNumber] int sourceLineNumber = 0)
         {
             if (!isPluginCall)
             {

@@ -787,4 +787,12 @@ namespace TaldeNo
         }
 
     }
+
+    /// <summary>
+    /// A click on one of the app's toasts: the arguments the toast was sent with.
+    /// </summary>
+    public class NotificationEventArgs : EventArgs
+    {
+        public string InvokedArgs { get; set; }
+    }
 }

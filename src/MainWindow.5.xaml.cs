@@ -585,7 +585,7 @@ namespace TaldeNo
                                 ShowLoadingPage(2);
                                 // A WW result makes the warning required, and every other
                                 // mismatching region makes it optional.
-                                var regionWarningWindow = new RegionWarningDialog(currentRegionReslut == RegionResult.WW ? RegionWarningDialog.CustomWindowStyle.RequiredWarning : RegionWarningDialog.CustomWindowStyle.OptionalWarning);
+                                var regionWarningWindow = new RegionWarningDialog(currentRegionReslut == RegionResult.WW ? RegionWarningDialog.CustomWindowStyle.UserIntoWWWarning : RegionWarningDialog.CustomWindowStyle.UserIntoCNWarning);
                                 regionWarningWindow.Owner = Application.Current.MainWindow;
                                 if (regionWarningWindow.ShowDialog().Value)
                                 {

@@ -40,6 +40,7 @@ using Windows.UI.Notifications;
 using Windows.Storage;
 using Microsoft.Toolkit.Uwp.Notifications;
 using System.Reflection;
+using Microsoft.Win32;
 using System.Net.Http;
 using Windows.Storage.Streams;
 using System.Diagnostics.Eventing.Reader;

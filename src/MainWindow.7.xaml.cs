@@ -28,6 +28,7 @@ using System.Globalization;
 using TaldeNo.MainPage;
 using System.ServiceProcess;
 using Windows.Services.Store;
+using WinRT;
 
 namespace TaldeNo
 {
@@ -75,9 +76,9 @@ namespace TaldeNo
                 StoreContext context = StoreContext.GetDefault();
 
                 // A desktop process has no CoreWindow, so the Store context must be bound to a
-                // window handle before any Store UI can appear; if the cast yields null this
+                // window handle before any Store UI can appear; if the cast fails this
                 // throws and the catch resets the loading page.
-                IInitializeWithWindow initializeWithWindow = context as IInitializeWithWindow;
+                IInitializeWithWindow initializeWithWindow = context.As<IInitializeWithWindow>();
                 initializeWithWindow.Initialize(Process.GetCurrentProcess().MainWindowHandle);
 
                 IReadOnlyList<StorePackageUpdate> updates = await context.GetAppAndOptionalStorePackageUpdatesAsync();
@@ -143,7 +144,7 @@ namespace TaldeNo
             {
                 StoreContext context = StoreContext.GetDefault();
 
-                IInitializeWithWindow initializeWithWindow = context as IInitializeWithWindow;
+                IInitializeWithWindow initializeWithWindow = context.As<IInitializeWithWindow>();
                 initializeWithWindow.Initialize(Process.GetCurrentProcess().MainWindowHandle);
 
                 IReadOnlyList<StorePackageUpdate> updates = await context.GetAppAndOptionalStorePackageUpdatesAsync();

@@ -23,6 +23,7 @@ using TaldeNo.Helpers;
 using TaldeNo.MainPage.Elements;
 using TaldeNo.Managers;
 using System.Net.Http;
+using Microsoft.Win32;
 
 namespace TaldeNo
 {

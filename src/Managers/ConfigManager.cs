@@ -215,4 +215,34 @@ namespace TaldeNo.Managers
 			return fileName.Substring(0, fileName.LastIndexOf("\\"));
 		}
 	}
+
+	/// <summary>
+	/// The module table: the plugins of the three menu sections, then the preload, common and
+	/// tutorial plugins.
+	/// </summary>
+	public class ConfigJsonObject
+	{
+		public BriveriaPluginItem[] HamburgerMenuIndex0Item;
+		public BriveriaPluginItem[] HamburgerMenuIndex1Item;
+		public BriveriaPluginItem[] HamburgerMenuIndex2Item;
+		public BriveriaPluginItem[] BriveriaPreloadItem;
+		public BriveriaPluginItem[] BriveriaCommonItem;
+		public BriveriaPluginItem[] BriveriaTutorialItem;
+	}
+
+	/// <summary>
+	/// One plugin DLL and, per device category, "1" where it is supported.
+	/// </summary>
+	public class BriveriaPluginItem
+	{
+		public string moduleName;
+		public string dllPath;
+		public string supportNoService;
+		public string supportNonBRIVERIA;
+		public string supportBRIVERIA1000;
+		public string supportBRIVERIA2018;
+		public string supportMB;
+		public string supportS;
+		public string supportNUC;
+	}
 }

@@ -33,6 +33,15 @@ namespace TaldeNo.Managers
 
 {
     /// <summary>
+    /// How an unmanaged buffer was allocated, so it is freed the same way.
+    /// </summary>
+    internal enum AllocMethod
+    {
+        HGlobal,
+        CoTaskMem
+    }
+
+    /// <summary>
     /// Owns one unmanaged buffer and frees it with the method it was allocated by. A pointer with
     /// any other AllocMethod is never freed here.
     /// </summary>
