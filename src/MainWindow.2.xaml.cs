@@ -42,7 +42,7 @@ namespace TaldeNo
             // index 2, then index 1, and a path listed in more than one section is loaded only
             // once.
             allHamburgerPluginPathList = briveriaIndex0PluginPathList.Union(briveriaIndex2PluginPathList).ToList().Union(briveriaIndex1PluginPathList).ToList();
-            await LoadChildPlugins("MainWindow", allHamburgerPluginPathList, false);
+            await LoadChildPlugins(allHamburgerPluginPathList, false, "MainWindow");
 
             List<IASUSPlugin> tmpPlugins = new List<IASUSPlugin>();
             foreach (var pluginPath in briveriaIndex0PluginPathList)
@@ -90,7 +90,7 @@ namespace TaldeNo
             LogManager.Log("Start", LogManager.LogLevel.None);
             bool bResult = false;
             List<string> briveriaPreloadPluginPathList = GetSupportedPluginPathList(configJsonObject.BriveriaPreloadItem);
-            List<IASUSPlugin> briveriaPreloadPluginList = await LoadChildPlugins("MainWindow", briveriaPreloadPluginPathList, false);
+            List<IASUSPlugin> briveriaPreloadPluginList = await LoadChildPlugins(briveriaPreloadPluginPathList, false, "MainWindow");
             // LoadChildPlugins returns null for an empty path list, so the null-conditional count
             // treats "nothing configured" as failure.
             if (briveriaPreloadPluginList?.Count() > 0)
@@ -106,7 +106,7 @@ namespace TaldeNo
             LogManager.Log("Start", LogManager.LogLevel.None);
             bool bResult = false;
             List<string> briveriaCommonPluginPathList = GetSupportedPluginPathList(configJsonObject.BriveriaCommonItem);
-            List<IASUSPlugin> briveriaCommonPluginList = await LoadChildPlugins("MainWindow", briveriaCommonPluginPathList, false);
+            List<IASUSPlugin> briveriaCommonPluginList = await LoadChildPlugins(briveriaCommonPluginPathList, false, "MainWindow");
             if (briveriaCommonPluginList?.Count() > 0)
             {
                 bResult = true;
@@ -122,7 +122,7 @@ namespace TaldeNo
             List<string> briveriaTutorialPluginPathList = GetSupportedPluginPathList(configJsonObject.BriveriaTutorialItem);
             // Tutorial plugins are created under the parent name "BriveriaTutorial" rather than
             // "MainWindow".
-            List<IASUSPlugin> briveriaTutorialPluginList = await LoadChildPlugins("BriveriaTutorial", briveriaTutorialPluginPathList, false);
+            List<IASUSPlugin> briveriaTutorialPluginList = await LoadChildPlugins(briveriaTutorialPluginPathList, false, "BriveriaTutorial");
             if (briveriaTutorialPluginList?.Count() > 0)
             {
                 // Only when a tutorial plugin loaded does the tutorial grid replace the main page;
@@ -212,6 +212,17 @@ namespace TaldeNo
                 }
             }
             return tempPluginList;
+        }
+
+        private void CallbackReceiveJsonResult(IASUSPlugin plugin, JObject jsonResult)
+        {
+            PluginLoaded(new PluginInfo
+            {
+                BriveriaPlugin = plugin,
+                PluginPath = (string)jsonResult["PluginPath"],
+                IsTempPlugin = (bool)jsonResult["IsTempPlugin"],
+                ParentPluginName = (string)jsonResult["ParentPluginName"]
+            });
         }
 
         private List<string> RetrivePluginPathListFromJson(JObject jsonObject)

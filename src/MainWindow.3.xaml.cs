@@ -584,6 +584,10 @@ namespace TaldeNo
                         OnTriggerRememberMeService(jsonRequest, receiveEvent);
                     break;
 
+                    case "GetCommunicationPath":
+                        OnGetCommunicationPath(senderID, jsonRequest.ToString(), receiveEvent);
+                    break;
+
                     case "GetPluginVersionJsonString":
                         OnGetPluginVersionJsonString(senderID, receiveEvent);
                     break;

@@ -53,13 +53,19 @@ namespace TaldeNo
     {
         #region Define Structure
         /// <summary>
-        /// One loaded plugin, with its name and its communication path.
+        /// One loaded plugin, with its name, its communication path and where it was loaded from.
         /// </summary>
         private class PluginInfo
         {
             public IASUSPlugin BriveriaPlugin { get; set; }
             public string PluginName { get; set; }
             public string PluginCommunicationPath { get; set; }
+            /// <summary>
+            /// The dll path as configured, which is also the key of pluginPathToIdDict.
+            /// </summary>
+            public string PluginPath { get; set; }
+            public bool IsTempPlugin { get; set; }
+            public string ParentPluginName { get; set; }
         }
 
         /// <summary>

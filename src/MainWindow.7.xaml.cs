@@ -380,6 +380,43 @@ namespace TaldeNo
             return loadedPlugins;
         }
 
+        private void LoadPluginDll(PluginInfo pluginInfo)
+        {
+            pluginInfo.BriveriaPlugin = TaldeNo.Managers.PluginManager.LoadBriveriaPlugin(pluginInfo.PluginPath);
+        }
+
+        /// <summary>
+        /// Names, joins and registers a loaded plugin, then loads the children it names under its
+        /// own path. Loading threads run this side by side, so the dictionaries change under _lock.
+        /// </summary>
+        private void PluginLoaded(PluginInfo pluginInfo)
+        {
+            BRIVERIAPluginInterface.IASUSPlugin plugin = pluginInfo.BriveriaPlugin;
+            pluginInfo.PluginName = plugin.GetPluginName();
+            // The parent is a path: "MainWindow" (or "BriveriaTutorial") for the loaders, the
+            // parent plugin's path for a child, e.g. "MainWindow:Home:TaldeNo_Hello".
+            pluginInfo.PluginCommunicationPath = pluginInfo.ParentPluginName + ":" + pluginInfo.PluginName;
+            // Ids start at 1, since 0 (mainWindowUUID) is the main window.
+            plugin.SetPluginHost(Interlocked.Increment(ref pluginCommunicationUUID), pluginInfo.PluginCommunicationPath, RequestPluginDataEvent, RequestPluginUIEvent, ShowLoadingPageForPlugin);
+            // Keyed by what the plugin reports, so the menu item made from GetPluginID finds it.
+            int pluginID = plugin.GetPluginID();
+            lock (_lock)
+            {
+                pluginInfoDict.Add(pluginID, pluginInfo);
+                (pluginPathToIdDict.TryGetValue(pluginInfo.PluginPath, out List<int> pathIDs) ? pathIDs : pluginPathToIdDict[pluginInfo.PluginPath] = new List<int>()).Add(pluginID);
+                (pluginCOMMPathToIdDict.TryGetValue(pluginInfo.PluginCommunicationPath, out List<int> commPathIDs) ? commPathIDs : pluginCOMMPathToIdDict[pluginInfo.PluginCommunicationPath] = new List<int>()).Add(pluginID);
+                EventBroadcastDataToPlugin += plugin.ReceivePluginDataCallback;
+                EventPluginLanguageChange += plugin.ReceiveLanguageChange;
+                EventPluginUIThemeChange += plugin.ReceiveUIThemeChange;
+            }
+            if (jsonDeviceStatus != null)
+            {
+                plugin.SetPluginData(mainWindowUUID, jsonDeviceStatus);
+            }
+            var jsonRequest = new Newtonsoft.Json.Linq.JObject { { "Command", "GetChildPluginPath" }, { "Version", "1.0.0.0" } };
+            LoadChildPlugins(RetrivePluginPathListFromJson(plugin.GetPluginData(mainWindowUUID, jsonRequest)), pluginInfo.IsTempPlugin, pluginInfo.PluginCommunicationPath).Wait();
+        }
+
         public struct COPYDATASTRUCT
         {
             public IntPtr dwData;

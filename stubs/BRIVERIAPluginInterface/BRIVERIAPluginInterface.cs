@@ -58,8 +58,8 @@ namespace BRIVERIAPluginInterface
     public interface IASUSPlugin
     {
         /// <summary>
-        /// The host gives each plugin its id, its communication path and its ways to the host
-        /// before anything else is asked of it.
+        /// The host gives each plugin its id, its communication path (made from GetPluginName) and
+        /// its ways to the host before anything else is asked of it.
         /// </summary>
         void SetPluginHost(int pluginID, string communicationPath, EventHandlerRequestPluginData requestPluginData, EventHandlerRequestPluginUI requestPluginUI, EventHandlerShowLoadingPage showLoadingPage);
 
