@@ -144,7 +144,7 @@ namespace TaldeNo
                             {
                                 Binding bindingUserName = new Binding()
                                 {
-                                    Path = new PropertyPath("Greeting_USERNAME_FROM_NAME"),
+                                    Path = new PropertyPath("[Greeting_USERNAME_FROM_NAME]"),
                                     Mode = BindingMode.OneWay,
                                     Converter = new GreetingNameReplaceConverter(),
                                     ConverterParameter = (string)jsonResponse["Parameters"][0]["NickName"],
@@ -157,7 +157,7 @@ namespace TaldeNo
                             {
                                 Binding bindingUserName = new Binding()
                                 {
-                                    Path = new PropertyPath("Greeting_USERNAME"),
+                                    Path = new PropertyPath("[Greeting_USERNAME]"),
                                     Mode = BindingMode.OneWay,
                                     UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
                                 };
@@ -177,7 +177,7 @@ namespace TaldeNo
                         {
                             Binding bindingUserName = new Binding()
                             {
-                                Path = new PropertyPath("Greeting_USERNAME"),
+                                Path = new PropertyPath("[Greeting_USERNAME]"),
                                 Mode = BindingMode.OneWay,
                                 UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
                             };
@@ -215,7 +215,7 @@ namespace TaldeNo
                         {
                             Binding bindingUserName = new Binding()
                             {
-                                Path = new PropertyPath("Greeting_USERNAME_FROM_NAME"),
+                                Path = new PropertyPath("[Greeting_USERNAME_FROM_NAME]"),
                                 Mode = BindingMode.OneWay,
                                 Converter = new GreetingNameReplaceConverter(),
                                 ConverterParameter = (string)jsonRequest["Parameters"][0]["NickName"],
@@ -228,7 +228,7 @@ namespace TaldeNo
                         {
                             Binding bindingUserName = new Binding()
                             {
-                                Path = new PropertyPath("Greeting_USERNAME"),
+                                Path = new PropertyPath("[Greeting_USERNAME]"),
                                 Mode = BindingMode.OneWay,
                                 UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
                             };
@@ -342,7 +342,7 @@ namespace TaldeNo
 
                     Binding bindingTitle = new Binding()
                     {
-                        Path = new PropertyPath("CRMQuickTipsTitle_RegisterAndGetRewards"),
+                        Path = new PropertyPath("[CRMQuickTipsTitle_RegisterAndGetRewards]"),
                         Mode = BindingMode.OneWay,
                         UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
                     };
@@ -351,7 +351,7 @@ namespace TaldeNo
 
                     Binding bindingCancelBtnText = new Binding()
                     {
-                        Path = new PropertyPath("Title_CRMQuickTipsSkip"),
+                        Path = new PropertyPath("[Title_CRMQuickTipsSkip]"),
                         Mode = BindingMode.OneWay,
                         UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
                     };
@@ -360,7 +360,7 @@ namespace TaldeNo
 
                     Binding bindingNeverShowCheckBoxText = new Binding()
                     {
-                        Path = new PropertyPath("Title_CRMQuickTipsNeverShow"),
+                        Path = new PropertyPath("[Title_CRMQuickTipsNeverShow]"),
                         Mode = BindingMode.OneWay,
                         UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
                     };
@@ -421,7 +421,7 @@ namespace TaldeNo
             isNeverShowAgainCheck = true;
             Binding bindingCancelBtnText = new Binding()
             {
-                Path = new PropertyPath("Title_XXX_Bubble_OK"),
+                Path = new PropertyPath("[Title_XXX_Bubble_OK]"),
                 Mode = BindingMode.OneWay,
                 UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
             };
@@ -434,7 +434,7 @@ namespace TaldeNo
             isNeverShowAgainCheck = false;
             Binding bindingCancelBtnText = new Binding()
             {
-                Path = new PropertyPath("Title_CRMQuickTipsSkip"),
+                Path = new PropertyPath("[Title_CRMQuickTipsSkip]"),
                 Mode = BindingMode.OneWay,
                 UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
             };
@@ -578,7 +578,7 @@ namespace TaldeNo
                         greetingList.Add("Greeting_OTHER_BRAND_YEARS");
                         Binding bindingGreeting = new Binding()
                         {
-                            Path = new PropertyPath("Greeting_OTHER_BRAND_YEARS"),
+                            Path = new PropertyPath("[Greeting_OTHER_BRAND_YEARS]"),
                             Mode = BindingMode.OneWay,
                             UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
                         };
@@ -611,7 +611,7 @@ namespace TaldeNo
                 {
                     Binding bindingGreeting = new Binding()
                     {
-                        Path = new PropertyPath(greetingList[greetingState]),
+                        Path = new PropertyPath("[" + greetingList[greetingState] + "]"),
                         Mode = BindingMode.OneWay,
                         UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
                     };
@@ -637,7 +637,7 @@ namespace TaldeNo
                     {
                         Binding bindingGreeting = new Binding()
                         {
-                            Path = new PropertyPath("Greeting_OTHER_BRAND_YEARS"),
+                            Path = new PropertyPath("[Greeting_OTHER_BRAND_YEARS]"),
                             Mode = BindingMode.OneWay,
                             UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
                         };
@@ -664,7 +664,7 @@ namespace TaldeNo
                     {
                         Binding bindingGreeting = new Binding()
                         {
-                            Path = new PropertyPath(greetingList[greetingState - 1]),
+                            Path = new PropertyPath("[" + greetingList[greetingState - 1] + "]"),
                             Mode = BindingMode.OneWay,
                             UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
                         };
@@ -719,32 +719,78 @@ namespace TaldeNo
             return bResult;
         }
 
+        internal MainWindow MainWindowName;
+        internal Grid TutorialPageGrid;
+        internal Frame TutorialFrame;
+        internal Grid MainPageGrid;
+        internal Grid VirtualMainHamburgerMenuGrid;
+        internal Grid FrameGrid;
+        internal Button BackButton;
+        internal Frame MainPageFrame;
+        internal StackPanel UpdatingStatus;
+        internal TranslateTransform OpacityTransform;
+        internal Image UpdatingIcon;
+        internal TextBlock UpdatingTB;
+        internal HamburgerMenu MainHamburgerMenu;
+        internal Grid CRMQuickTipsGrid;
+        internal Grid PopupBgGrid;
+        internal Grid LoadingPageGrid;
+        internal LoadingView LoadingViewName;
+        private bool _contentLoaded;
+
         public void InitializeComponent()
         {
+            if (_contentLoaded)
+            {
+                return;
+            }
+            _contentLoaded = true;
             MainWindowName = this;
             MainWindowName.Loaded += new RoutedEventHandler(MainWindow_Loaded);
             MainWindowName.Closing += new CancelEventHandler(MainWindow_Closing);
             MainWindowName.SizeChanged += new SizeChangedEventHandler(MainWindowName_SizeChanged);
+            // App finds the running instance by this title.
+            Title = "TaldeNo";
+            // InitWindowPosition centres the window with these before the Loaded bindings exist.
+            Width = Properties.Settings.Default.Width;
+            Height = Properties.Settings.Default.Height;
+            // Off until InitMainWindowPositionAndCloseBlueLoadingWindow shows the main frame.
+            ShowInTaskbar = false;
+            TaskbarItemInfo = new System.Windows.Shell.TaskbarItemInfo();
+            FrameworkElementFactory badge = new FrameworkElementFactory(typeof(Ellipse));
+            badge.SetValue(Shape.FillProperty, Brushes.Red);
+            TaskbarItemOverlay.SetTemplate(TaskbarItemInfo, new DataTemplate { VisualTree = badge });
 
             Grid rootGrid = new Grid();
 
             TutorialPageGrid = new Grid();
+            TutorialPageGrid.Visibility = Visibility.Collapsed;
             TutorialFrame = new Frame();
             TutorialPageGrid.Children.Add(TutorialFrame);
             rootGrid.Children.Add(TutorialPageGrid);
 
+            // Column 0 holds the placeholder that keeps the page beside the menu; the menu spans
+            // both columns so that, wider than the placeholder, it lies over the page.
             MainPageGrid = new Grid();
+            MainPageGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+            MainPageGrid.ColumnDefinitions.Add(new ColumnDefinition());
             VirtualMainHamburgerMenuGrid = new Grid();
             MainPageGrid.Children.Add(VirtualMainHamburgerMenuGrid);
 
             FrameGrid = new Grid();
-            BackButton = new Button();
+            Grid.SetColumn(FrameGrid, 1);
+            FrameGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            FrameGrid.RowDefinitions.Add(new RowDefinition());
+            BackButton = new Button { Content = "\u2190", HorizontalAlignment = HorizontalAlignment.Left, Visibility = Visibility.Collapsed };
             BackButton.Click += new RoutedEventHandler(OnHamburgerBackButtonClick);
             FrameGrid.Children.Add(BackButton);
-            MainPageFrame = new Frame();
+            MainPageFrame = new Frame { NavigationUIVisibility = System.Windows.Navigation.NavigationUIVisibility.Hidden };
+            Grid.SetRow(MainPageFrame, 1);
             FrameGrid.Children.Add(MainPageFrame);
 
-            UpdatingStatus = new StackPanel();
+            UpdatingStatus = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Top, Visibility = Visibility.Collapsed };
+            Grid.SetRowSpan(UpdatingStatus, 2);
+            UpdatingStatus.SetBinding(Panel.BackgroundProperty, new Binding("Background") { Source = this });
             OpacityTransform = new TranslateTransform();
             UpdatingStatus.RenderTransform = OpacityTransform;
             UpdatingIcon = new Image();
@@ -754,22 +800,36 @@ namespace TaldeNo
             FrameGrid.Children.Add(UpdatingStatus);
             MainPageGrid.Children.Add(FrameGrid);
 
-            MainHamburgerMenu = new HamburgerMenu();
+            MainHamburgerMenu = new HamburgerMenu { HorizontalAlignment = HorizontalAlignment.Left };
+            Grid.SetColumnSpan(MainHamburgerMenu, 2);
+            MainHamburgerMenu.MenuButtonClick += new EventHandler(MainHamburgerMenu_MenuButtonClick);
             MainPageGrid.Children.Add(MainHamburgerMenu);
-            CRMQuickTipsGrid = new Grid();
+            // The tip sits right of the menu; CreateQuickTips sets its top margin.
+            CRMQuickTipsGrid = new Grid { HorizontalAlignment = HorizontalAlignment.Left, VerticalAlignment = VerticalAlignment.Top };
+            Grid.SetColumn(CRMQuickTipsGrid, 1);
             MainPageGrid.Children.Add(CRMQuickTipsGrid);
             rootGrid.Children.Add(MainPageGrid);
 
-            PopupBgGrid = new Grid();
+            PopupBgGrid = new Grid { Background = new SolidColorBrush(Color.FromArgb(0x80, 0, 0, 0)), Visibility = Visibility.Collapsed };
             PopupBgGrid.PreviewMouseDown += new MouseButtonEventHandler(PopupBgGrid_PreviewMouseDown);
             rootGrid.Children.Add(PopupBgGrid);
 
+            // Shown from the start, hiding the page behind the window background, until ShowLoadingPage(0).
             LoadingPageGrid = new Grid();
+            LoadingPageGrid.SetBinding(Panel.BackgroundProperty, new Binding("Background") { Source = this });
             LoadingViewName = new LoadingView();
             LoadingPageGrid.Children.Add(LoadingViewName);
             rootGrid.Children.Add(LoadingPageGrid);
 
             Content = rootGrid;
+        }
+
+        /// <summary>
+        /// The window is built in code, so no connection id ever arrives here.
+        /// </summary>
+        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
+        {
+            _contentLoaded = true;
         }
     }
 }

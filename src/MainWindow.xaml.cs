@@ -114,6 +114,9 @@ namespace TaldeNo
             NavigationCommands.BrowseBack.InputGestures.Clear();
             NavigationCommands.BrowseForward.InputGestures.Clear();
 
+            //A toast click arrives on a background thread; NotificationSwitchUIEvent moves to the UI thread itself.
+            ToastNotificationManagerCompat.OnActivated += toastArgs => NotificationSwitchUIEvent(this, new NotificationEventArgs { InvokedArgs = toastArgs.Argument });
+
             //Init Hamburger Menu UI
             InitHamburgerMenuUIWithTask();
 
