@@ -76,10 +76,12 @@ namespace TaldeNo
             }
             InsertPlguinsToMenuStackPanel(tmpPlugins, MainHamburgerMenu.HamburgerMenuIndex2StackPanel);
 
-            // Only sections 0 and 1 count toward the scroll height, plus 30. Section 0 must have
-            // at least one item, because its first child supplies ItemHeight. For example, 5 + 3
+            // Only sections 0 and 1 count toward the scroll height, plus 30. Their first item
+            // supplies ItemHeight; section 0 is empty when none of its plugins supports the device
+            // or loads, and with no item at all there is no height to add. For example, 5 + 3
             // items at height 48 gives 8 * 48 + 30 = 414.
-            MainHamburgerMenu.MaxScrollHeight = (MainHamburgerMenu.HamburgerMenuIndex0StackPanel.Children.Count + MainHamburgerMenu.HamburgerMenuIndex1StackPanel.Children.Count) * ((HamburgerMenuItem)MainHamburgerMenu.HamburgerMenuIndex0StackPanel.Children[0]).ItemHeight + 30;
+            UIElementCollection countedItems = MainHamburgerMenu.HamburgerMenuIndex0StackPanel.Children.Count > 0 ? MainHamburgerMenu.HamburgerMenuIndex0StackPanel.Children : MainHamburgerMenu.HamburgerMenuIndex1StackPanel.Children;
+            MainHamburgerMenu.MaxScrollHeight = (MainHamburgerMenu.HamburgerMenuIndex0StackPanel.Children.Count + MainHamburgerMenu.HamburgerMenuIndex1StackPanel.Children.Count) * (countedItems.Count > 0 ? ((HamburgerMenuItem)countedItems[0]).ItemHeight : 0) + 30;
             // Set only after all three menu sections have been filled.
             GlobalVariable.isInitPluginFinish = true;
             LogManager.Log("End LoadHamburgerMenuPlugins", LogManager.LogLevel.None);

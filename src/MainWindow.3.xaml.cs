@@ -702,7 +702,7 @@ namespace TaldeNo
                     }
                     else if (GlobalVariable.currentLanguageCode == "ja-JP,ja-JP")
                     {
-                        System.Windows.Application.Current.Resources["currentLanguageCodeResource"] = System.Windows.Markup.XmlLanguage.GetLanguage("jp-JP");
+                        System.Windows.Application.Current.Resources["currentLanguageCodeResource"] = System.Windows.Markup.XmlLanguage.GetLanguage("ja-JP");
                     }
                     else if (GlobalVariable.currentLanguageCode == "ko-KR,ko-KR")
                     {

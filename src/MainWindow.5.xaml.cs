@@ -172,6 +172,7 @@ namespace TaldeNo
                 return;
             }
 
+            var isPluginStopped = false;
             try
             {
                 var updateConfigObject = UpdateManager.ReadUpdateConfigJsonFile("", updateConfigName);
@@ -261,6 +262,7 @@ namespace TaldeNo
                     // BroadcastStopPluginEnded below runs whether or not SendRPCUpdate returned
                     // true.
                     await BroadcastStopPlugin();
+                    isPluginStopped = true;
                     if (UpdateManager.SendRPCUpdate(updateConfigObject))
                     {
                         await Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
@@ -289,8 +291,13 @@ namespace TaldeNo
             }
             catch (Exception e)
             {
-                // Any exception skips BroadcastStopPluginEnded but still clears the loading page.
+                // Plugins already told to stop are released again, and the loading page is
+                // cleared.
                 LogManager.Log($"Update ASCI exception, Message = {e.Message}, StackTrace = {e.StackTrace}", LogManager.LogLevel.Exception);
+                if (isPluginStopped)
+                {
+                    BroadcastStopPluginEnded();
+                }
                 await Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
                 {
                     ShowLoadingPage(0);
@@ -473,7 +480,7 @@ namespace TaldeNo
                     selfUpdateExe = "SelfUpdate.exe";
                 }
 
-                var selfUpdateProcess = new Process
+                using var selfUpdateProcess = new Process
                 {
                     StartInfo =
                         {

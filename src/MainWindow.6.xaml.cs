@@ -479,11 +479,12 @@ namespace TaldeNo
             {
                 if (!GreetingTimer.IsEnabled)
                 {
-                    // A list left from an earlier run resumes rotation with a fresh tick now. Each
-                    // call subscribes GreetingTask to Tick again, so repeated runs make it fire
-                    // more than once per tick.
+                    // A list left from an earlier run resumes rotation with a fresh tick now.
+                    // GreetingTask is taken off Tick before it is added, so repeated runs still
+                    // fire it once per tick.
                     if (greetingList.Count > 0)
                     {
+                        GreetingTimer.Tick -= GreetingTask;
                         GreetingTimer.Tick += GreetingTask;
                         GreetingTimer.Interval = TimeSpan.FromMinutes(3);
                         GreetingTimer.Start();
@@ -594,6 +595,7 @@ namespace TaldeNo
                     }
                     else
                     {
+                        GreetingTimer.Tick -= GreetingTask;
                         GreetingTimer.Tick += GreetingTask;
                         GreetingTimer.Interval = TimeSpan.FromMinutes(3);
                         GreetingTimer.Start();

@@ -175,121 +175,129 @@ namespace TaldeNo
 
                 // The lambda is async void, so this await only covers queuing the delegate; the
                 // dialog, the install and the result handling all run after this method has
-                // already returned.
+                // already returned; the lambda's own catch logs their failures.
                 await System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(async () =>
                 {
-                    ShowLoadingPage(2, "", false, "DownloadAndUpdateUWP");
-
-                    ForceUpdateWindow forceUpdateWindow = new ForceUpdateWindow();
-
-                    if (context.CanSilentlyDownloadStorePackageUpdates)
+                    try
                     {
-                        LogManager.Log("CanSilentlyDownloadStorePackageUpdates = true", LogManager.LogLevel.Critical, "DownloadAndUpdateUWP");
+                        ShowLoadingPage(2, "", false, "DownloadAndUpdateUWP");
 
-                        if (isFirstForceUpdate)
+                        ForceUpdateWindow forceUpdateWindow = new ForceUpdateWindow();
+
+                        if (context.CanSilentlyDownloadStorePackageUpdates)
                         {
-                            forceUpdateWindow.SetCustomWindowStyle(ForceUpdateWindow.CustomWindowStyle.UwpForceUpdateFirstSilent);
+                            LogManager.Log("CanSilentlyDownloadStorePackageUpdates = true", LogManager.LogLevel.Critical, "DownloadAndUpdateUWP");
+
+                            if (isFirstForceUpdate)
+                            {
+                                forceUpdateWindow.SetCustomWindowStyle(ForceUpdateWindow.CustomWindowStyle.UwpForceUpdateFirstSilent);
+                            }
+                            else
+                            {
+                                forceUpdateWindow.SetCustomWindowStyle(ForceUpdateWindow.CustomWindowStyle.UwpForceUpdate);
+                            }
+
+                            forceUpdateWindow.Owner = System.Windows.Application.Current.MainWindow;
+
+                            var dialogResult = forceUpdateWindow.ShowDialog();
+
+                            // When user click yes button, dialogResult = true.
+                            if (dialogResult.Value == true)
+                            {
+                                isUserConfirmDownloadAndUpdate = true;
+
+                                LogManager.Log("Run TrySilentDownloadAndInstallStorePackageUpdatesAsync", LogManager.LogLevel.Critical, "DownloadAndUpdateUWP");
+
+                                ShowUpdatingStatus(UpdateStatus.Updating);
+
+                                result = await context.TrySilentDownloadAndInstallStorePackageUpdatesAsync(updates).AsTask();
+                            }
+                            else
+                            {
+                                LogManager.Log("User close.", LogManager.LogLevel.Critical, "DownloadAndUpdateUWP");
+
+                                // Declining a mandatory update ends the application rather than
+                                // letting the user continue on the old version.
+                                System.Windows.Application.Current.Shutdown();
+                                return;
+                            }
                         }
                         else
                         {
-                            forceUpdateWindow.SetCustomWindowStyle(ForceUpdateWindow.CustomWindowStyle.UwpForceUpdate);
+                            LogManager.Log("CanSilentlyDownloadStorePackageUpdates = false", LogManager.LogLevel.Critical, "DownloadAndUpdateUWP");
+
+                            if(isUserRetry)
+                            {
+                                forceUpdateWindow.SetCustomWindowStyle(ForceUpdateWindow.CustomWindowStyle.UwpForceUpdateRetry);
+                            }
+                            else
+                            {
+                                forceUpdateWindow.SetCustomWindowStyle(ForceUpdateWindow.CustomWindowStyle.UwpForceUpdate);
+                            }
+
+                            forceUpdateWindow.Owner = System.Windows.Application.Current.MainWindow;
+
+                            var dialogResult = forceUpdateWindow.ShowDialog();
+
+                            // When user click yes button, dialogResult = true.
+                            if (dialogResult.Value == true)
+                            {
+                                isUserConfirmDownloadAndUpdate = true;
+
+                                LogManager.Log("Run RequestDownloadAndInstallStorePackageUpdatesAsync", LogManager.LogLevel.Critical, "DownloadAndUpdateUWP");
+
+                                ShowUpdatingStatus(UpdateStatus.Updating);
+
+                                result = await context.RequestDownloadAndInstallStorePackageUpdatesAsync(updates).AsTask();
+                            }
+                            else
+                            {
+                                LogManager.Log("User close.", LogManager.LogLevel.Critical, "DownloadAndUpdateUWP");
+
+                                System.Windows.Application.Current.Shutdown();
+                                return;
+                            }
                         }
 
-                        forceUpdateWindow.Owner = System.Windows.Application.Current.MainWindow;
+                        // Only the first package status is logged and checked, so success requires
+                        // both the overall state and the first package to be Completed.
+                        LogManager.Log($"DownloadAndInstallStorePackageUpdatesAsync result, OverallState: {result.OverallState}, StorePackageUpdateStatuses[0].PackageUpdateState: {result.StorePackageUpdateStatuses[0].PackageUpdateState}", LogManager.LogLevel.Critical, "DownloadAndUpdateUWP");
 
-                        var dialogResult = forceUpdateWindow.ShowDialog();
-
-                        // When user click yes button, dialogResult = true.
-                        if (dialogResult.Value == true)
+                        if (result.OverallState == StorePackageUpdateState.Canceled)
                         {
-                            isUserConfirmDownloadAndUpdate = true;
+                            LogManager.Log($"[{ErrorHandler.ErrorCode.Main_UwpUpdate_01}][0x{ErrorHandler.ErrorCode.Main_UwpUpdate_01:x}]", LogManager.LogLevel.ErrorCode, "DownloadAndUpdateUWP");
 
-                            LogManager.Log("Run TrySilentDownloadAndInstallStorePackageUpdatesAsync", LogManager.LogLevel.Critical, "DownloadAndUpdateUWP");
+                            // If app update is the first time, don't ask again:
+                            if (isFirstForceUpdate)
+                            {
+                                isUserConfirmDownloadAndUpdate = false;
 
-                            ShowUpdatingStatus(UpdateStatus.Updating);
+                                ShowUpdatingStatus(UpdateStatus.Fail);
+                            }
+                            // If the update is not the first time, remind again:
+                            else
+                            {
+                                LogManager.Log("User retry.", LogManager.LogLevel.Critical, "DownloadAndUpdateUWP");
 
-                            result = await context.TrySilentDownloadAndInstallStorePackageUpdatesAsync(updates).AsTask();
+                                // Re-prompting is fire-and-forget and passes isUserRetry = true, so
+                                // the non-silent dialog shows the retry style; each cancel on a
+                                // non-first update queues another prompt.
+                                _ = DownloadAndUpdateUWP(true);
+                            }
+                        }
+                        else if (result.OverallState == StorePackageUpdateState.Completed && result.StorePackageUpdateStatuses[0].PackageUpdateState == StorePackageUpdateState.Completed)
+                        {
+                            ShowUpdatingStatus(UpdateStatus.Success);
                         }
                         else
                         {
-                            LogManager.Log("User close.", LogManager.LogLevel.Critical, "DownloadAndUpdateUWP");
-
-                            // Declining a mandatory update ends the application rather than
-                            // letting the user continue on the old version.
-                            System.Windows.Application.Current.Shutdown();
-                            return;
-                        }
-                    }
-                    else
-                    {
-                        LogManager.Log("CanSilentlyDownloadStorePackageUpdates = false", LogManager.LogLevel.Critical, "DownloadAndUpdateUWP");
-
-                        if(isUserRetry)
-                        {
-                            forceUpdateWindow.SetCustomWindowStyle(ForceUpdateWindow.CustomWindowStyle.UwpForceUpdateRetry);
-                        }
-                        else
-                        {
-                            forceUpdateWindow.SetCustomWindowStyle(ForceUpdateWindow.CustomWindowStyle.UwpForceUpdate);
-                        }
-
-                        forceUpdateWindow.Owner = System.Windows.Application.Current.MainWindow;
-
-                        var dialogResult = forceUpdateWindow.ShowDialog();
-
-                        // When user click yes button, dialogResult = true.
-                        if (dialogResult.Value == true)
-                        {
-                            isUserConfirmDownloadAndUpdate = true;
-
-                            LogManager.Log("Run RequestDownloadAndInstallStorePackageUpdatesAsync", LogManager.LogLevel.Critical, "DownloadAndUpdateUWP");
-
-                            ShowUpdatingStatus(UpdateStatus.Updating);
-
-                            result = await context.RequestDownloadAndInstallStorePackageUpdatesAsync(updates).AsTask();
-                        }
-                        else
-                        {
-                            LogManager.Log("User close.", LogManager.LogLevel.Critical, "DownloadAndUpdateUWP");
-
-                            System.Windows.Application.Current.Shutdown();
-                            return;
-                        }
-                    }
-
-                    // Only the first package status is logged and checked, so success requires
-                    // both the overall state and the first package to be Completed.
-                    LogManager.Log($"DownloadAndInstallStorePackageUpdatesAsync result, OverallState: {result.OverallState}, StorePackageUpdateStatuses[0].PackageUpdateState: {result.StorePackageUpdateStatuses[0].PackageUpdateState}", LogManager.LogLevel.Critical, "DownloadAndUpdateUWP");
-
-                    if (result.OverallState == StorePackageUpdateState.Canceled)
-                    {
-                        LogManager.Log($"[{ErrorHandler.ErrorCode.Main_UwpUpdate_01}][0x{ErrorHandler.ErrorCode.Main_UwpUpdate_01:x}]", LogManager.LogLevel.ErrorCode, "DownloadAndUpdateUWP");
-
-                        // If app update is the first time, don't ask again:
-                        if (isFirstForceUpdate)
-                        {
-                            isUserConfirmDownloadAndUpdate = false;
-
                             ShowUpdatingStatus(UpdateStatus.Fail);
                         }
-                        // If the update is not the first time, remind again:
-                        else
-                        {
-                            LogManager.Log("User retry.", LogManager.LogLevel.Critical, "DownloadAndUpdateUWP");
-
-                            // Re-prompting is fire-and-forget and passes isUserRetry = true, so
-                            // the non-silent dialog shows the retry style; each cancel on a
-                            // non-first update queues another prompt.
-                            _ = DownloadAndUpdateUWP(true);
-                        }
                     }
-                    else if (result.OverallState == StorePackageUpdateState.Completed && result.StorePackageUpdateStatuses[0].PackageUpdateState == StorePackageUpdateState.Completed)
+                    catch (Exception ex)
                     {
-                        ShowUpdatingStatus(UpdateStatus.Success);
-                    }
-                    else
-                    {
-                        ShowUpdatingStatus(UpdateStatus.Fail);
+                        LogManager.Log("Message = " + ex.Message + ", StackTrace = " + ex.StackTrace, LogManager.LogLevel.Exception, "DownloadAndUpdateUWP");
+                        ShowLoadingPage(0, "", false, "DownloadAndUpdateUWP");
                     }
                 }));
             }
@@ -345,8 +353,17 @@ namespace TaldeNo
                             LogManager.Log(String.Format("Error occurs when loading child plugin {0}, error message: {1}", pluginPath, ex.Message), LogManager.LogLevel.Exception, "LoadChildPlugins");
                         }
                         // Signal is reached even when loading throws, so the countdown cannot
-                        // stall on a failed plugin.
-                        countDownEvnet.Signal();
+                        // stall on a failed plugin. A plugin that finishes after the 60-second
+                        // wait signals an event the using block has disposed, and that exception
+                        // is logged here.
+                        try
+                        {
+                            countDownEvnet.Signal();
+                        }
+                        catch (Exception ex)
+                        {
+                            LogManager.Log("CountDownEvnet Signal exception = " + ex.Message, LogManager.LogLevel.Exception, "LoadChildPlugins");
+                        }
                     }
 
                     foreach (var pluginPath in childPluginPaths)

@@ -95,11 +95,12 @@ internal class ManufacturerHelp
         string result = string.Empty;
 
         // Get manufacturer form WMI
-        ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_BaseBoard");
+        using ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_BaseBoard");
+        using ManagementObjectCollection queryObjs = searcher.Get();
 
         // Takes the first board reporting a non-empty manufacturer; a null property throws in
         // ToString and is skipped via the log.
-        foreach (ManagementObject queryObj in searcher.Get())
+        foreach (ManagementObject queryObj in queryObjs)
         {
             try
             {
@@ -109,6 +110,7 @@ internal class ManufacturerHelp
             {
                 LogManager.Log($"Message = {ex.Message}, StackTrace = {ex.StackTrace}", LogManager.LogLevel.Exception);
             }
+            queryObj.Dispose();
 
             if (!string.IsNullOrEmpty(result))
             {
@@ -117,9 +119,6 @@ internal class ManufacturerHelp
                 break;
             }
         }
-
-        // Dispose ManagementObjectSearcher instance
-        searcher.Dispose();
 
         // Empty when no board reports a manufacturer.
         return result;
@@ -135,10 +134,11 @@ internal class ManufacturerHelp
         string result = string.Empty;
 
         // Get serial number form WMI
-        ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_BIOS");
+        using ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_BIOS");
+        using ManagementObjectCollection queryObjs = searcher.Get();
 
         // No break, so with several BIOS entries the last one read wins.
-        foreach (ManagementObject queryObj in searcher.Get())
+        foreach (ManagementObject queryObj in queryObjs)
         {
             try
             {
@@ -148,10 +148,8 @@ internal class ManufacturerHelp
             {
                 LogManager.Log($"Message = {ex.Message}, StackTrace = {ex.StackTrace}", LogManager.LogLevel.Exception);
             }
+            queryObj.Dispose();
         }
-
-        // Dispose ManagementObjectSearcher instance
-        searcher.Dispose();
 
         return result;
     }
@@ -163,9 +161,10 @@ internal class ManufacturerHelp
     public static string GetModelName()
     {
         string ModelName = string.Empty;
-        ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_BaseBoard");
+        using ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_BaseBoard");
+        using ManagementObjectCollection queryObjs = searcher.Get();
 
-        foreach (ManagementObject queryObj in searcher.Get())
+        foreach (ManagementObject queryObj in queryObjs)
         {
             try
             {
@@ -175,9 +174,8 @@ internal class ManufacturerHelp
             {
                 LogManager.Log(ex.Message, LogManager.LogLevel.Exception);
             }
+            queryObj.Dispose();
         }
-        // Dispose ManagementObjectSearcher instance
-        searcher.Dispose();
         LogManager.Log($"Model Name = {ModelName}", LogManager.LogLevel.Critical);
         return ModelName;
 

@@ -68,15 +68,17 @@ namespace TaldeNo.MainPage.Elements
                 // GIF delays are in hundredths of a second. A missing or zero delay becomes 10,
                 // which is 100 ms, so frames never share one key time.
                 var _delay = delay == null || delay == 0 ? (ushort)10 : delay.Value;
-                // Key times are running totals. Delays of 5, 0 and 20 give frames 0, 1 and 2 at 50
-                // ms, 150 ms and 350 ms.
-                totalTime += TimeSpan.FromMilliseconds(_delay * 10);
+                // Each frame starts when the delays before it have passed, and one loop lasts
+                // all the delays. Delays of 5, 0 and 20 give frames 0, 1 and 2 at 0 ms, 50 ms
+                // and 150 ms, and a loop of 350 ms.
                 animationKeyFrames.Add(new DiscreteInt32KeyFrame(i, KeyTime.FromTimeSpan(totalTime)));
+                totalTime += TimeSpan.FromMilliseconds(_delay * 10);
             }
 
             _animation = new Int32AnimationUsingKeyFrames()
             {
                 KeyFrames = animationKeyFrames,
+                Duration = totalTime,
                 RepeatBehavior = RepeatBehavior.Forever
             };
 
@@ -129,12 +131,17 @@ namespace TaldeNo.MainPage.Elements
         }
 
         /// <summary>
-        /// Each source change decodes again and builds a new animation. It does not restart an
-        /// animation that is already applied.
+        /// Each source change decodes again and builds a new animation. An animation that is
+        /// already applied counts the old GIF's frames, so the new one replaces it.
         /// </summary>
         private static void GifSourcePropertyChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
-            (sender as GifImage).Initialize();
+            var gifImage = sender as GifImage;
+            gifImage.Initialize();
+            if (DependencyPropertyHelper.GetValueSource(gifImage, FrameIndexProperty).IsAnimated)
+            {
+                gifImage.StartAnimation();
+            }
         }
 
         public void StartAnimation()

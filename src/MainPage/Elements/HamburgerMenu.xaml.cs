@@ -184,9 +184,9 @@ namespace TaldeNo.MainPage.Elements
             if (e.Key == Key.Down)
             {
                 BRIVERIAPluginInterface.CustomControls.CustomScrollViewer.CustomScrollViewer scrollViewer = sender as BRIVERIAPluginInterface.CustomControls.CustomScrollViewer.CustomScrollViewer;
-                // This assumes the key came from a Button whose Content is set. It fails if the
-                // focused element is something else.
-                string button = ((Button)e.OriginalSource).Content.ToString();
+                // Any focused element other than a Button with Content gives null, which matches
+                // no entry.
+                string button = (e.OriginalSource as Button)?.Content?.ToString();
 
                 // The match is on display text, so two entries with the same text in that section
                 // would both trigger the jump.

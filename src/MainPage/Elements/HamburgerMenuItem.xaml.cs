@@ -111,12 +111,9 @@ namespace TaldeNo.MainPage.Elements
         public static readonly DependencyProperty ImageFlowDirectionProperty =
         DependencyProperty.Register("ImageFlowDirection", typeof(FlowDirection), typeof(HamburgerMenuItem),
             new PropertyMetadata(FlowDirection.LeftToRight));
-        /// <summary>
-        /// The registered type is FlowDirection, but this wrapper casts to ImageSource.
-        /// </summary>
-        public ImageSource ImageFlowDirection
+        public FlowDirection ImageFlowDirection
         {
-            get { return (ImageSource)GetValue(ImageFlowDirectionProperty); }
+            get { return (FlowDirection)GetValue(ImageFlowDirectionProperty); }
             set { SetValue(ImageFlowDirectionProperty, value); }
         }
 
