@@ -189,8 +189,9 @@ namespace TaldeNo.MainPage.Elements
                 string button = (e.OriginalSource as Button)?.Content?.ToString();
 
                 // The match is on display text, so two entries with the same text in that section
-                // would both trigger the jump.
-                if (scrollViewer.VerticalOffset == scrollViewer.ScrollableHeight && button == ((HamburgerMenuItem)this.HamburgerMenuIndex1StackPanel.Children[this.HamburgerMenuIndex1StackPanel.Children.Count - 1]).TextContent)
+                // would both trigger the jump. An empty second section has no last entry to
+                // jump from.
+                if (scrollViewer.VerticalOffset == scrollViewer.ScrollableHeight && this.HamburgerMenuIndex1StackPanel.Children.Count > 0 && button == ((HamburgerMenuItem)this.HamburgerMenuIndex1StackPanel.Children[this.HamburgerMenuIndex1StackPanel.Children.Count - 1]).TextContent)
                 {
                     // The third section must have at least one child, and that child must contain
                     // a part named "HamburgerMenuItemButton".
