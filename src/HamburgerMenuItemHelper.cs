@@ -254,7 +254,7 @@ namespace TaldeNo
             hamburgerMenuItem.ButtonSelectColor = ButtonSelectColor;
 
             // Set after all brushes and images so the first visual state uses them.
-            hamburgerMenuItem.SetItemStaus(itemStatus);
+            hamburgerMenuItem.SetItemStatus(itemStatus);
 
             if (clickEventHandler != null) 
             {

@@ -55,11 +55,11 @@ namespace TaldeNo
                 // Reordering the enum changes which levels reach disk.
                 if (LogLevel.None < logLevel && logLevel < LogLevel.ErrorCode)
                 {
-                    WriteCriticleLog(logFileNamePrefix, logData);
+                    WriteCriticalLog(logFileNamePrefix, logData);
                 }
                 else if (logLevel == LogLevel.ErrorCode)
                 {
-                    WriteCriticleLog(errorLogFileNamePrefix, logData);
+                    WriteCriticalLog(errorLogFileNamePrefix, logData);
                 }
             }
             catch (Exception ex)
@@ -130,7 +130,7 @@ namespace TaldeNo
             });
         }
 
-        private static async void WriteCriticleLog(string prefix, string logMessage)
+        private static async void WriteCriticalLog(string prefix, string logMessage)
         {
             // The time is read before waiting on the lock, so the stamp shows when Log was called,
             // not when the append ran.

@@ -363,11 +363,11 @@ namespace TaldeNo
                     LogManager.Log($"IsAsciUpdatingSuccess = {isAsciUpdatingSuccess}");
                     if (isAsciUpdatingSuccess)
                     {
-                        asciCheckUpdateState = UpdateManager.CheckUpdateStaus.FinishRestart;
+                        asciCheckUpdateState = UpdateManager.CheckUpdateStatus.FinishRestart;
                     }
                     else
                     {
-                        asciCheckUpdateState = UpdateManager.CheckUpdateStaus.TimeoutFail;
+                        asciCheckUpdateState = UpdateManager.CheckUpdateStatus.TimeoutFail;
                     }
                 }
                 else if (asciUpdatingState == UpdateManager.UpdateState.Timeout)
@@ -378,7 +378,7 @@ namespace TaldeNo
                     // version, so the same version's timeout is not reported again on every start.
                     if (previousTimeoutVersion == "" || UpdateManager.IsPar1VersionLessThanPar2Version(previousTimeoutVersion, updateConfigObject.update_version))
                     {
-                        asciCheckUpdateState = UpdateManager.CheckUpdateStaus.TimeoutFail;
+                        asciCheckUpdateState = UpdateManager.CheckUpdateStatus.TimeoutFail;
                     }
                 }
                 else if (asciUpdatingState == UpdateManager.UpdateState.Available)
@@ -393,7 +393,7 @@ namespace TaldeNo
                         UpdateManager.SetVersionInLocalSetting("PackageDriverUpdateVersion", "");
                         WriteBI(102, "InstallSuccess", 11, 303, 1, -1);
                     }
-                    asciCheckUpdateState = UpdateManager.CheckUpdateStaus.FinishDoNothing;
+                    asciCheckUpdateState = UpdateManager.CheckUpdateStatus.FinishDoNothing;
                 }
 
             }

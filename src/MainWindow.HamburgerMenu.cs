@@ -54,7 +54,7 @@ namespace TaldeNo
                     tmpPlugins.Add(pluginInfoDict[pluginPathToIdDict[pluginPath][0]].BriveriaPlugin);
                 }
             }
-            InsertPlguinsToMenuStackPanel(tmpPlugins, MainHamburgerMenu.HamburgerMenuIndex0StackPanel);
+            InsertPluginsToMenuStackPanel(tmpPlugins, MainHamburgerMenu.HamburgerMenuIndex0StackPanel);
 
             tmpPlugins = new List<IASUSPlugin>();
             foreach (var pluginPath in briveriaIndex1PluginPathList)
@@ -64,7 +64,7 @@ namespace TaldeNo
                     tmpPlugins.Add(pluginInfoDict[pluginPathToIdDict[pluginPath][0]].BriveriaPlugin);
                 }
             }
-            InsertPlguinsToMenuStackPanel(tmpPlugins, MainHamburgerMenu.HamburgerMenuIndex1StackPanel);
+            InsertPluginsToMenuStackPanel(tmpPlugins, MainHamburgerMenu.HamburgerMenuIndex1StackPanel);
 
             tmpPlugins = new List<IASUSPlugin>();
             foreach (var pluginPath in briveriaIndex2PluginPathList)
@@ -74,7 +74,7 @@ namespace TaldeNo
                     tmpPlugins.Add(pluginInfoDict[pluginPathToIdDict[pluginPath][0]].BriveriaPlugin);
                 }
             }
-            InsertPlguinsToMenuStackPanel(tmpPlugins, MainHamburgerMenu.HamburgerMenuIndex2StackPanel);
+            InsertPluginsToMenuStackPanel(tmpPlugins, MainHamburgerMenu.HamburgerMenuIndex2StackPanel);
 
             // Only sections 0 and 1 count toward the scroll height, plus 30. Their first item
             // supplies ItemHeight; section 0 is empty when none of its plugins supports the device
@@ -227,7 +227,7 @@ namespace TaldeNo
             });
         }
 
-        private List<string> RetrivePluginPathListFromJson(JObject jsonObject)
+        private List<string> RetrievePluginPathListFromJson(JObject jsonObject)
         {
             try
             {
@@ -252,7 +252,7 @@ namespace TaldeNo
             return null;
         }
 
-        private void InsertPlguinsToMenuStackPanel(List<IASUSPlugin> tmpPlugins, StackPanel tmpStackPanel)
+        private void InsertPluginsToMenuStackPanel(List<IASUSPlugin> tmpPlugins, StackPanel tmpStackPanel)
         {
             // Returning early leaves the panel untouched.
             if(tmpPlugins == null || tmpPlugins.Count() == 0)
@@ -387,21 +387,21 @@ namespace TaldeNo
                 if (MainHamburgerMenu.HamburgerMenuIndex0StackPanel.Children.Count > 0)
                 {
                     HamburgerMenuItem firstSelectedItemPtr = (HamburgerMenuItem)MainHamburgerMenu.HamburgerMenuIndex0StackPanel.Children[0];
-                    firstSelectedItemPtr.SetItemStaus(HamburgerMenuItem.ItemStatus.Select);
+                    firstSelectedItemPtr.SetItemStatus(HamburgerMenuItem.ItemStatus.Select);
                     lastSelectedItemID = firstSelectedItemPtr.ItemID;
                     MainPageFrame.Content = pluginInfoDict[firstSelectedItemPtr.ItemID].BriveriaPlugin.GetPluginUI(EntryPointType.None, json, null);
                 }
                 else if (MainHamburgerMenu.HamburgerMenuIndex1StackPanel.Children.Count > 0)
                 {
                     HamburgerMenuItem firstSelectedItemPtr = (HamburgerMenuItem)MainHamburgerMenu.HamburgerMenuIndex1StackPanel.Children[0];
-                    firstSelectedItemPtr.SetItemStaus(HamburgerMenuItem.ItemStatus.Select);
+                    firstSelectedItemPtr.SetItemStatus(HamburgerMenuItem.ItemStatus.Select);
                     lastSelectedItemID = firstSelectedItemPtr.ItemID;
                     MainPageFrame.Content = pluginInfoDict[firstSelectedItemPtr.ItemID].BriveriaPlugin.GetPluginUI(EntryPointType.None, json, null);
                 }
                 else if (MainHamburgerMenu.HamburgerMenuIndex2StackPanel.Children.Count > 0)
                 {
                     HamburgerMenuItem firstSelectedItemPtr = (HamburgerMenuItem)MainHamburgerMenu.HamburgerMenuIndex2StackPanel.Children[0];
-                    firstSelectedItemPtr.SetItemStaus(HamburgerMenuItem.ItemStatus.Select);
+                    firstSelectedItemPtr.SetItemStatus(HamburgerMenuItem.ItemStatus.Select);
                     lastSelectedItemID = firstSelectedItemPtr.ItemID;
                     MainPageFrame.Content = pluginInfoDict[firstSelectedItemPtr.ItemID].BriveriaPlugin.GetPluginUI(EntryPointType.None, json, null);
                 }
@@ -453,7 +453,7 @@ namespace TaldeNo
                 // sends no click notification or BI record.
                 if (e != null)
                 {
-                    OnResetNavgation();
+                    OnResetNavigation();
                 }
                 
                 if (CRMQuickTipsGrid.Children.Count != 0)
@@ -469,13 +469,13 @@ namespace TaldeNo
                 {
                     if (item.ItemID == itemID)
                     {
-                        item.SetItemStaus(HamburgerMenuItem.ItemStatus.Select);
+                        item.SetItemStatus(HamburgerMenuItem.ItemStatus.Select);
                     }
                     else
                     {
                         if (item.GetItemStatus() == HamburgerMenuItem.ItemStatus.Select)
                         {
-                            item.SetItemStaus(HamburgerMenuItem.ItemStatus.Normal);
+                            item.SetItemStatus(HamburgerMenuItem.ItemStatus.Normal);
                         }
                     }
                 }
@@ -483,13 +483,13 @@ namespace TaldeNo
                 {
                     if (item.ItemID == itemID)
                     {
-                        item.SetItemStaus(HamburgerMenuItem.ItemStatus.Select);
+                        item.SetItemStatus(HamburgerMenuItem.ItemStatus.Select);
                     }
                     else
                     {
                         if (item.GetItemStatus() == HamburgerMenuItem.ItemStatus.Select)
                         {
-                            item.SetItemStaus(HamburgerMenuItem.ItemStatus.Normal);
+                            item.SetItemStatus(HamburgerMenuItem.ItemStatus.Normal);
                         }
                     }
                 }
@@ -497,13 +497,13 @@ namespace TaldeNo
                 {
                     if (item.ItemID == itemID)
                     {
-                        item.SetItemStaus(HamburgerMenuItem.ItemStatus.Select);
+                        item.SetItemStatus(HamburgerMenuItem.ItemStatus.Select);
                     }
                     else
                     {
                         if (item.GetItemStatus() == HamburgerMenuItem.ItemStatus.Select)
                         {
-                            item.SetItemStaus(HamburgerMenuItem.ItemStatus.Normal);
+                            item.SetItemStatus(HamburgerMenuItem.ItemStatus.Normal);
                         }
                     }
                 }
@@ -622,7 +622,7 @@ namespace TaldeNo
                 bool isDownloadAndUpdateUWP = await CheckUWPForceUpdate();
                 // The ASCI update check runs only when the earlier state is a finished state, and
                 // it is skipped when a UWP force update was started.
-                if (asciCheckUpdateState == UpdateManager.CheckUpdateStaus.FinishRestart || asciCheckUpdateState == UpdateManager.CheckUpdateStaus.FinishDoNothing)
+                if (asciCheckUpdateState == UpdateManager.CheckUpdateStatus.FinishRestart || asciCheckUpdateState == UpdateManager.CheckUpdateStatus.FinishDoNothing)
                 {
                     if (isDownloadAndUpdateUWP)
                     {

@@ -52,17 +52,17 @@ namespace TaldeNo
                     {
                         foreach (var control in MainHamburgerMenu.HamburgerMenuIndex0StackPanel.Children)
                         {
-                            ((HamburgerMenuItem)control).SetItemStaus(HamburgerMenuItem.ItemStatus.Disable);
+                            ((HamburgerMenuItem)control).SetItemStatus(HamburgerMenuItem.ItemStatus.Disable);
                         }
 
                         foreach (var control in MainHamburgerMenu.HamburgerMenuIndex1StackPanel.Children)
                         {
-                            ((HamburgerMenuItem)control).SetItemStaus(HamburgerMenuItem.ItemStatus.Disable);
+                            ((HamburgerMenuItem)control).SetItemStatus(HamburgerMenuItem.ItemStatus.Disable);
                         }
 
                         foreach (var control in MainHamburgerMenu.HamburgerMenuIndex2StackPanel.Children)
                         {
-                            ((HamburgerMenuItem)control).SetItemStaus(HamburgerMenuItem.ItemStatus.Disable);
+                            ((HamburgerMenuItem)control).SetItemStatus(HamburgerMenuItem.ItemStatus.Disable);
                         }
                     }));
                     break;
@@ -153,7 +153,7 @@ namespace TaldeNo
         }
 
 
-        private void OnResetNavgation()
+        private void OnResetNavigation()
         {
             // The stack is cleared at once on the calling thread, while hiding the button is
             // queued to the UI thread.

@@ -64,7 +64,7 @@ namespace TaldeNo
                             themeStatus));
                     if (itemStatus == HamburgerMenuItem.ItemStatus.Select)
                     {
-                        hmItem.SetItemStaus(ItemStatus.Select);
+                        hmItem.SetItemStatus(ItemStatus.Select);
                     }
                 }
                 foreach (HamburgerMenuItem hmItem in MainHamburgerMenu.HamburgerMenuIndex1StackPanel.Children)
@@ -77,7 +77,7 @@ namespace TaldeNo
                             themeStatus));
                     if (itemStatus == HamburgerMenuItem.ItemStatus.Select)
                     {
-                        hmItem.SetItemStaus(ItemStatus.Select);
+                        hmItem.SetItemStatus(ItemStatus.Select);
                     }
                 }
                 foreach (HamburgerMenuItem hmItem in MainHamburgerMenu.HamburgerMenuIndex2StackPanel.Children)
@@ -90,7 +90,7 @@ namespace TaldeNo
                             themeStatus));
                     if (itemStatus == HamburgerMenuItem.ItemStatus.Select)
                     {
-                        hmItem.SetItemStaus(ItemStatus.Select);
+                        hmItem.SetItemStatus(ItemStatus.Select);
                     }
                 }
             }));
@@ -569,7 +569,7 @@ namespace TaldeNo
                     break;
 
                     case "ResetNavgation":
-                        OnResetNavgation();
+                        OnResetNavigation();
                     break;
 
                     case "SetNavigationStatus":
@@ -827,7 +827,7 @@ namespace TaldeNo
                     {
                         if (hmItem.ItemID == pageID)
                         {
-                            hmItem.SetItemStaus(itemStatus);
+                            hmItem.SetItemStatus(itemStatus);
                             return;
                         }
                     }
@@ -836,7 +836,7 @@ namespace TaldeNo
                     {
                         if (hmItem.ItemID == pageID)
                         {
-                            hmItem.SetItemStaus(itemStatus);
+                            hmItem.SetItemStatus(itemStatus);
                             return;
                         }
                     }
@@ -845,7 +845,7 @@ namespace TaldeNo
                     {
                         if (hmItem.ItemID == pageID)
                         {
-                            hmItem.SetItemStaus(itemStatus);
+                            hmItem.SetItemStatus(itemStatus);
                             return;
                         }
                     }

@@ -432,7 +432,7 @@ namespace TaldeNo
                 plugin.SetPluginData(mainWindowUUID, jsonDeviceStatus);
             }
             var jsonRequest = new Newtonsoft.Json.Linq.JObject { { "Command", "GetChildPluginPath" }, { "Version", "1.0.0.0" } };
-            LoadChildPlugins(RetrivePluginPathListFromJson(plugin.GetPluginData(mainWindowUUID, jsonRequest)), pluginInfo.IsTempPlugin, pluginInfo.PluginCommunicationPath).Wait();
+            LoadChildPlugins(RetrievePluginPathListFromJson(plugin.GetPluginData(mainWindowUUID, jsonRequest)), pluginInfo.IsTempPlugin, pluginInfo.PluginCommunicationPath).Wait();
         }
 
         public struct COPYDATASTRUCT

@@ -75,7 +75,7 @@ namespace TaldeNo
         private object _lock = new object();
 
         //Set to record check update status, then we can know whether want to check only once.
-        private UpdateManager.CheckUpdateStaus asciCheckUpdateState = TaldeNo.Managers.UpdateManager.CheckUpdateStaus.FinishDoNothing;
+        private UpdateManager.CheckUpdateStatus asciCheckUpdateState = TaldeNo.Managers.UpdateManager.CheckUpdateStatus.FinishDoNothing;
         private string asciUpdateVersion = "";
         //Set to record busy descriptions
         private List<string> busyDescriptionList = new List<string>();
@@ -464,7 +464,7 @@ namespace TaldeNo
 
             //Register for theme chaged
             ThemeDetectManager th = new ThemeDetectManager();
-            th.EvnetHandlerThemeChanged += new EventHandler<int>(OnDefaultThemeChanged);
+            th.ThemeChanged += new EventHandler<int>(OnDefaultThemeChanged);
             th.StartDetectThemeChanged();
             LogManager.Log("End", LogManager.LogLevel.Critical);
         }
@@ -528,7 +528,7 @@ namespace TaldeNo
             try
             {
                 ShowLoadingPercentage(20);
-                await InitalDeviceStatus();
+                await InitDeviceStatus();
 
                 ShowLoadingPercentage(30);
                 // This local shadows the startTime field and only measures how long plugin loading
@@ -567,13 +567,13 @@ namespace TaldeNo
                 await CheckAsciUpdateFlow();               
                 // The restart and timeout dialogs each wrap their flow in ShowLoadingPage(2) and
                 // ShowLoadingPage(0).
-                if (asciCheckUpdateState == UpdateManager.CheckUpdateStaus.FinishRestart)
+                if (asciCheckUpdateState == UpdateManager.CheckUpdateStatus.FinishRestart)
                 {
                     ShowLoadingPage(2, "", false);
                     AsciUpdateSuccessAskRestartFlow();
                     ShowLoadingPage(0, "", false);
                 }
-                else if (asciCheckUpdateState == UpdateManager.CheckUpdateStaus.TimeoutFail)
+                else if (asciCheckUpdateState == UpdateManager.CheckUpdateStatus.TimeoutFail)
                 {
                     ShowLoadingPage(2, "", false);
                     AsciUpdateTimeoutFlow(asciUpdateVersion);
@@ -592,7 +592,7 @@ namespace TaldeNo
             LogManager.Log("End", LogManager.LogLevel.Critical);
         }
 
-        private async Task InitalDeviceStatus()
+        private async Task InitDeviceStatus()
         {
             LogManager.Log("Start", LogManager.LogLevel.Critical);
 

@@ -20,7 +20,7 @@ namespace TaldeNo.Managers
 
         private DeviceTheme currentTheme;
 
-        public event EventHandler<int> EvnetHandlerThemeChanged;
+        public event EventHandler<int> ThemeChanged;
 
         /// <summary>
         /// Light when the value is missing or cannot be read, as Windows itself defaults to the
@@ -64,7 +64,7 @@ namespace TaldeNo.Managers
             if (theme != currentTheme)
             {
                 currentTheme = theme;
-                EvnetHandlerThemeChanged?.Invoke(this, (int)theme);
+                ThemeChanged?.Invoke(this, (int)theme);
             }
         }
     }

@@ -27,7 +27,7 @@ namespace TaldeNo.Managers
 
     public class UpdateManager
     {
-        public enum CheckUpdateStaus
+        public enum CheckUpdateStatus
         {
             FinishDoNothing,
             FinishRestart,

@@ -278,7 +278,7 @@ namespace TaldeNo.MainPage.Elements
         /// The state-specific sources must be set before this call, or the old values stay in
         /// place.
         /// </summary>
-        public void SetItemStaus(ItemStatus status)
+        public void SetItemStatus(ItemStatus status)
         {
             itemStatus = status;
 
