@@ -232,7 +232,7 @@ namespace TaldeNo
                 LogManager.Log($"isOverlay = {isOverlay}", LogManager.LogLevel.Critical);
                 LogManager.Log("name = " + name, LogManager.LogLevel.Critical);
 
-                if (isOverlay == 1)
+                if (isOverlay == (int)Enums.FullScreenType.Activate)
                 {
                     Settings.Default.WindowState = WindowState.Minimized;
                 }

@@ -91,7 +91,7 @@ namespace TaldeNo
         {
             // Only 0 (light) and 1 (dark) are supported; any other value leaves the item unchanged
             // and returns false.
-            if (theme == 0)
+            if (theme == (int)Managers.DeviceTheme.Light)
             {
                 return UpdateLightThemeHamburgerMenuItem(
                     hamburgerMenuItem,
@@ -101,7 +101,7 @@ namespace TaldeNo
                     clickEventHandler
                     );
             }
-            else if(theme == 1)
+            else if(theme == (int)Managers.DeviceTheme.Dark)
             {
                 return UpdateDarkThemeHamburgerMenuItem(
                     hamburgerMenuItem,

@@ -630,7 +630,7 @@ namespace TaldeNo
                     var briveriaPlugin = pluginInfoDict[pluginCOMMPathToIdDict[pluginCOMMPath][0]].BriveriaPlugin;
 
                     JObject callBackData = new JObject { { "Command", "IsUserSwitchingWebApiRegion" }, { "Version", "1.0.0.0" } };
-                    JObject result = briveriaPlugin.GetPluginData(0, callBackData);
+                    JObject result = briveriaPlugin.GetPluginData(mainWindowUUID, callBackData);
                     // A missing Parameters entry or Result key throws. The exception is caught
                     // below, and res stays true.
                     if (result != null && (string)result["Parameters"][0]["Result"] == "True")

@@ -374,7 +374,7 @@ namespace TaldeNo
             ShowLoadingPercentage(90);
             // The theme is pushed to all plugins after queued requests, before the first page UI
             // is requested.
-            InvokeEventPluginUIThemeChange(0, themeStatus);
+            InvokeEventPluginUIThemeChange((int)BRIVERIAPluginInterface.BRIVERIAPluginInterface.PluginUIStyle.GeneralUI, themeStatus);
             if (pluginInfoDict.Count > 0)
             {
                 JObject json = new JObject()
@@ -749,7 +749,7 @@ namespace TaldeNo
         {
             // A setting of 2 means following Windows, so the current Windows theme is read and
             // later system changes are honoured.
-            if (theme == 2)
+            if (theme == (int)DeviceTheme.DefaultWindowMode)
             {
                 isDefaultTheme = true;
                 OnThemeChanged(sender, (int)ThemeDetectManager.GetWindowsTheme());

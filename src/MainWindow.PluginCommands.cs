@@ -198,7 +198,7 @@ namespace TaldeNo
                     jsonResult["Command"] = objName;
                     // The reply goes through the plugin's SetPluginData with sender 0, and the
                     // object travels as the third argument. Unknown names get no reply at all.
-                    pluginInfoDict[senderID].BriveriaPlugin.SetPluginData(0, jsonResult, GlobalVariable.BILogger.GetRpcInstance());
+                    pluginInfoDict[senderID].BriveriaPlugin.SetPluginData(mainWindowUUID, jsonResult, GlobalVariable.BILogger.GetRpcInstance());
                     return;
 
                 case "LoopbackManager":
@@ -209,7 +209,7 @@ namespace TaldeNo
                         loopbackManager = GlobalVariable.BILogger.GetLoopbackManagerInstance();
                     }
                     jsonResult["Command"] = objName;
-                    pluginInfoDict[senderID].BriveriaPlugin.SetPluginData(0, jsonResult, loopbackManager);
+                    pluginInfoDict[senderID].BriveriaPlugin.SetPluginData(mainWindowUUID, jsonResult, loopbackManager);
                     return;
             }
         }
@@ -254,7 +254,7 @@ namespace TaldeNo
                 if(response == null)
                 {
                     jsonResult["Parameters"][0]["Status"] = "Fail";
-                    receiveEvent?.Invoke(0, jsonResult);
+                    receiveEvent?.Invoke(mainWindowUUID, jsonResult);
                     return;
                 }
 
@@ -263,7 +263,7 @@ namespace TaldeNo
                 if ((string)response.Message["Status"] != "OK")
                 {
                     jsonResult["Parameters"][0]["Status"] = (string)response.Message["Status"];
-                    receiveEvent?.Invoke(0, jsonResult);
+                    receiveEvent?.Invoke(mainWindowUUID, jsonResult);
                     return;
                 }
 
@@ -279,7 +279,7 @@ namespace TaldeNo
                     jsonResult["Parameters"][0]["Value"] = (string)response.Message["Value"];
                 }
                 jsonResult["Parameters"][0]["Status"] = "OK";
-                receiveEvent?.Invoke(0, jsonResult);
+                receiveEvent?.Invoke(mainWindowUUID, jsonResult);
             }
             catch (System.Exception ex)
             {
@@ -508,7 +508,7 @@ namespace TaldeNo
                             // plugin ID under a path receives the data.
                             if (pluginCOMMPathToIdDict.ContainsKey(obj))
                             {
-                                pluginInfoDict[pluginCOMMPathToIdDict[obj][0]].BriveriaPlugin.SetPluginData(0, jsonResult, args.ByteEventUpdate);
+                                pluginInfoDict[pluginCOMMPathToIdDict[obj][0]].BriveriaPlugin.SetPluginData(mainWindowUUID, jsonResult, args.ByteEventUpdate);
                             }
 
                         }
@@ -575,7 +575,7 @@ namespace TaldeNo
         {
             // Used only for logging: 0 means the main window, and an unregistered ID is shown as
             // "Unknown".
-            string senderPath = senderID == 0 ? "MainWindow" : "Unknown";
+            string senderPath = senderID == mainWindowUUID ? "MainWindow" : "Unknown";
             if (pluginInfoDict.ContainsKey(senderID))
             {
                 senderPath = pluginInfoDict[senderID].PluginCommunicationPath;
@@ -598,7 +598,7 @@ namespace TaldeNo
 
             // Plugins are told before the global region and the BI server change, so while they
             // handle it the globals still hold the old region.
-            InvokeEventBroadcastDataToPlugin(0, jsonRequest, false);
+            InvokeEventBroadcastDataToPlugin(mainWindowUUID, jsonRequest, false);
             GlobalVariable.currentWebApiRegion = webApiRegion;
             GlobalVariable.BILogger.SetBIServerByRegion(GlobalVariable.currentWebApiRegion);
 
@@ -688,7 +688,7 @@ namespace TaldeNo
         private void RequestPluginUIEvent(int senderID, string receiverPath, JObject jsonRequest, BRIVERIAPluginInterface.EventHandlerReceivePluginUI receiveUIEvent, BRIVERIAPluginInterface.EventHandlerReceivePluginUIResult receiveUIResultEvent)
         {
             // Sender path is kept only for the log line in the catch below.
-            string senderPath = senderID == 0 ? "MainWindow" : "Unknown";
+            string senderPath = senderID == mainWindowUUID ? "MainWindow" : "Unknown";
             if (pluginInfoDict.ContainsKey(senderID))
             {
                 senderPath = pluginInfoDict[senderID].PluginCommunicationPath;
@@ -749,7 +749,7 @@ namespace TaldeNo
             RemoveThemeResourceDictionary(GlobalVariable.StyleNames);
 
             // Light UI
-            if (theme == 0)
+            if (theme == (int)DeviceTheme.Light)
             {
                 foreach (var style in GlobalVariable.LightThemeResources)
                 {

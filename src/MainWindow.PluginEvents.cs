@@ -124,7 +124,7 @@ namespace TaldeNo
                 }
             };
 
-            InvokeEventBroadcastDataToPlugin(0, jsonCommand);
+            InvokeEventBroadcastDataToPlugin(mainWindowUUID, jsonCommand);
         }
 
         /// <summary>
@@ -153,7 +153,7 @@ namespace TaldeNo
                 }
             };
 
-            InvokeEventBroadcastDataToPlugin(0, jsonCommand);
+            InvokeEventBroadcastDataToPlugin(mainWindowUUID, jsonCommand);
         }
 
         /// <summary>
@@ -175,7 +175,7 @@ namespace TaldeNo
             new Thread(() =>
             {
                 LogManager.Log($"Start broadcast init2 to plugin", LogManager.LogLevel.Critical);
-                InvokeEventBroadcastDataToPlugin(0, jsonCommand, isPrintLog: true);
+                InvokeEventBroadcastDataToPlugin(mainWindowUUID, jsonCommand, isPrintLog: true);
             })
             { IsBackground = true }.Start();
         }
@@ -279,7 +279,7 @@ namespace TaldeNo
                     "Version", "1.0.0.0" 
                 }
             };
-            return await BroadcastToPluginWithMultiThread(0, jsonRequest, waitms: 5000);
+            return await BroadcastToPluginWithMultiThread(mainWindowUUID, jsonRequest, waitms: 5000);
         }
 
         /// <summary>
@@ -296,7 +296,7 @@ namespace TaldeNo
                     "Version", "1.0.0.0"
                 }
             };
-            return await BroadcastToPluginWithMultiThread(0, jsonRequest, waitms: 10000);
+            return await BroadcastToPluginWithMultiThread(mainWindowUUID, jsonRequest, waitms: 10000);
         }
 
         /// <summary>
@@ -379,7 +379,7 @@ namespace TaldeNo
                 }
             };
 
-            InvokeEventBroadcastDataToPlugin(0, jsonCommand);
+            InvokeEventBroadcastDataToPlugin(mainWindowUUID, jsonCommand);
         }
 
         protected override void OnSourceInitialized(EventArgs e)
@@ -426,7 +426,7 @@ namespace TaldeNo
         /// </summary>
         private void RequestPluginDataEvent(int senderID, string receiverPath, JObject jsonRequest, EventHandlerReceivePluginData receiveEvent)
         {
-            var senderPath = senderID == 0 ? "MainWindow" : "Unknown";
+            var senderPath = senderID == mainWindowUUID ? "MainWindow" : "Unknown";
             if (pluginInfoDict.ContainsKey(senderID))
             {
                 senderPath = pluginInfoDict[senderID].PluginCommunicationPath;
@@ -491,7 +491,7 @@ namespace TaldeNo
                                             }
                                         }
                                     };
-                                    receiveEvent?.Invoke(0, jsonParameters);
+                                    receiveEvent?.Invoke(mainWindowUUID, jsonParameters);
                                 }
                             }
                             catch (Exception ex)
@@ -660,7 +660,7 @@ namespace TaldeNo
             }
             catch (Exception ex)
             {
-                string senderPath = senderID == 0 ? "MainWindow" : "Unknown";
+                string senderPath = senderID == mainWindowUUID ? "MainWindow" : "Unknown";
                 if (pluginInfoDict.ContainsKey(senderID))
                 {
                     senderPath = pluginInfoDict[senderID].PluginCommunicationPath;
@@ -676,7 +676,7 @@ namespace TaldeNo
         /// </summary>
         private void OnSetLanguage(int senderID, string languageCode)
         {
-            string senderPath = senderID == 0 ? "MainWindow" : "Unknown";
+            string senderPath = senderID == mainWindowUUID ? "MainWindow" : "Unknown";
             if (pluginInfoDict.ContainsKey(senderID))
             {
                 senderPath = pluginInfoDict[senderID].PluginCommunicationPath;
@@ -792,7 +792,7 @@ namespace TaldeNo
 
         private void OnTutorialPPBroadcast(JObject jsonRequest)
         {
-            InvokeEventBroadcastDataToPlugin(0, jsonRequest);
+            InvokeEventBroadcastDataToPlugin(mainWindowUUID, jsonRequest);
         }
 
         /// <summary>

@@ -121,14 +121,14 @@ namespace TaldeNo
                 // Registers MainWindow for UserProfileChanged notifications before reading the
                 // profile, so a change after this read is still delivered. The call's return value
                 // is ignored.
-                plugin.GetPluginData(0, jsonRegisterUserProfileChanged);
+                plugin.GetPluginData(mainWindowUUID, jsonRegisterUserProfileChanged);
                 JObject jsonGetUserProfile = new JObject()
                 {
                     { "Command", "GetUserProfile" },
                     { "Version", "1.0.0.0" },
                     { "Parameters", new JArray() }
                 };
-                JObject jsonResponse = plugin.GetPluginData(0, jsonGetUserProfile);
+                JObject jsonResponse = plugin.GetPluginData(mainWindowUUID, jsonGetUserProfile);
 
                 if (jsonResponse == null)
                 {
@@ -636,7 +636,7 @@ namespace TaldeNo
                     };
 
                     // Sent on every greeting change so plugins can play the greeting animation.
-                    InvokeEventBroadcastDataToPlugin(0, jsonShowGreetingAnimation, false);
+                    InvokeEventBroadcastDataToPlugin(mainWindowUUID, jsonShowGreetingAnimation, false);
                 }
                 else
                 {

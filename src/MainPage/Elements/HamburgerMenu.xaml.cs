@@ -110,7 +110,7 @@ namespace TaldeNo.MainPage.Elements
         {
             // Only 0 selects the "_n" icon set; every other theme value selects "_p". All three
             // image slots get the same picture, so hovering does not change the icon.
-            if (theme == 0)
+            if (theme == (int)Managers.DeviceTheme.Light)
             {
                 this.MenuButton.ItemImageSource = new BitmapImage(new Uri("pack://application:,,,/Images/MainPageIcons/briveria_ico_hamburger_n.png"));
                 this.MenuButton.ItemImageNormalSource = new BitmapImage(new Uri("pack://application:,,,/Images/MainPageIcons/briveria_ico_hamburger_n.png"));
