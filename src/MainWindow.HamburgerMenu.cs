@@ -139,7 +139,7 @@ namespace TaldeNo
             return bResult;
         }
 
-        private List<string> GetSupportedPluginPathList(TaldeNo.Managers.BriveriaPluginItem[] briveriaPluginItems)
+        private List<string> GetSupportedPluginPathList(BriveriaPluginItem[] briveriaPluginItems)
         {
             List<string> supportedPluginPathList = new List<string>();
             foreach (var briveriaPluginItem in briveriaPluginItems)
@@ -236,14 +236,14 @@ namespace TaldeNo
                 {
                     return null;
                 }
-                List<string> temp = new List<string>();
+                List<string> pluginPaths = new List<string>();
                 foreach (var item in jsonObject["Parameters"])
                 {
                     // An item without "PluginPath" adds a null entry. A "Parameters" value that
                     // cannot be enumerated lands in the catch and returns null.
-                    temp.Add((string)item["PluginPath"]);
+                    pluginPaths.Add((string)item["PluginPath"]);
                 }
-                return temp;
+                return pluginPaths;
             }
             catch(Exception e)
             {
@@ -252,27 +252,27 @@ namespace TaldeNo
             return null;
         }
 
-        private void InsertPluginsToMenuStackPanel(List<IASUSPlugin> tmpPlugins, StackPanel tmpStackPanel)
+        private void InsertPluginsToMenuStackPanel(List<IASUSPlugin> plugins, StackPanel stackPanel)
         {
             // Returning early leaves the panel untouched.
-            if(tmpPlugins == null || tmpPlugins.Count() == 0)
+            if(plugins == null || plugins.Count() == 0)
             {
                 return;
             }
-            foreach (var plugin in tmpPlugins)
+            foreach (var plugin in plugins)
             {
                 try
                 {
                     int itemID = plugin.GetPluginID();
                     string itemName = plugin.GetPluginDisplayName();
                     JObject itemJsonIcon = plugin.GetPluginIcon(EntryPointType.None, themeStatus);
-                    HamburgerMenuItem tmpHamburgerMenuItem = HamburgerMenuItemHelper.CreateHamburgerMenuItem(
+                    HamburgerMenuItem menuItem = HamburgerMenuItemHelper.CreateHamburgerMenuItem(
                         themeStatus, itemID, itemName, itemJsonIcon, OnHamburgerButtonClick);
-                    if (tmpHamburgerMenuItem != null)
+                    if (menuItem != null)
                     {
                         // A null menu item is silently left out, so the panel can hold fewer items
                         // than the plugin list.
-                        tmpStackPanel.Children.Add(tmpHamburgerMenuItem);
+                        stackPanel.Children.Add(menuItem);
                     }
                 }
                 catch(Exception e)
@@ -292,8 +292,7 @@ namespace TaldeNo
             {
                 // With no plugins the count is 0, the event starts out set, and Wait returns at
                 // once.
-                int initThreadNum = pluginInfoDict.Count;
-                using (CountdownEvent countDownEvnet = new CountdownEvent(initThreadNum))
+                using (CountdownEvent countdownEvent = new CountdownEvent(pluginInfoDict.Count))
                 {
                     foreach(var pluginInfo in pluginInfoDict)
                     {
@@ -314,18 +313,17 @@ namespace TaldeNo
                             {
                                 LogManager.Log(pluginCommunicationPath + ", Message = " + e.Message + ", StackTrace = " + e.StackTrace, LogManager.LogLevel.Exception);
                             }
-                            // let the countDownEvnet decrease the count by 1
+                            // let the countdownEvent decrease the count by 1
                             try
                             {
-                                countDownEvnet.Signal();
+                                countdownEvent.Signal();
                             }
                             catch (Exception e)
                             {
                                 // A thread that finishes after the 60-second wait and the using
                                 // block can find the event disposed; the exception is caught here.
-                                LogManager.Log(pluginCommunicationPath + ", countDownEvnet signal, Message = " + e.Message + ", StackTrace = " + e.StackTrace, LogManager.LogLevel.Exception);
+                                LogManager.Log(pluginCommunicationPath + ", countdownEvent signal, Message = " + e.Message + ", StackTrace = " + e.StackTrace, LogManager.LogLevel.Exception);
                             }
-                            return;
                         });
                         // Background threads do not keep the process alive if a plugin's Initial
                         // never returns.
@@ -337,11 +335,11 @@ namespace TaldeNo
                     {
                         // Initialisation continues after 60000 ms even if some plugins are still
                         // running Initial.
-                        countDownEvnet.Wait(60000);
+                        countdownEvent.Wait(60000);
                     }
                     catch (Exception e)
                     {
-                        LogManager.Log("CountDownEvnet Wait exception = " + e.Message, LogManager.LogLevel.Exception);
+                        LogManager.Log("countdownEvent Wait exception = " + e.Message, LogManager.LogLevel.Exception);
                     }
                 }
             });
@@ -354,9 +352,7 @@ namespace TaldeNo
             {
                 try
                 {
-                    PluginRequest pluginRequest;
-                    bool bSuccess = pluginRequestQueue.TryDequeue(out pluginRequest);
-                    if (bSuccess)
+                    if (pluginRequestQueue.TryDequeue(out PluginRequest pluginRequest))
                     {
                         RequestPluginDataEvent(pluginRequest.SenderID, pluginRequest.ReceiverPath, pluginRequest.JsonRequest, pluginRequest.ReceiveEvent);
                     }
@@ -386,24 +382,24 @@ namespace TaldeNo
                 // This differs from the 0, 2, 1 load order.
                 if (MainHamburgerMenu.HamburgerMenuIndex0StackPanel.Children.Count > 0)
                 {
-                    HamburgerMenuItem firstSelectedItemPtr = (HamburgerMenuItem)MainHamburgerMenu.HamburgerMenuIndex0StackPanel.Children[0];
-                    firstSelectedItemPtr.SetItemStatus(HamburgerMenuItem.ItemStatus.Select);
-                    lastSelectedItemID = firstSelectedItemPtr.ItemID;
-                    MainPageFrame.Content = pluginInfoDict[firstSelectedItemPtr.ItemID].BriveriaPlugin.GetPluginUI(EntryPointType.None, json, null);
+                    HamburgerMenuItem firstItem = (HamburgerMenuItem)MainHamburgerMenu.HamburgerMenuIndex0StackPanel.Children[0];
+                    firstItem.SetItemStatus(HamburgerMenuItem.ItemStatus.Select);
+                    lastSelectedItemID = firstItem.ItemID;
+                    MainPageFrame.Content = pluginInfoDict[firstItem.ItemID].BriveriaPlugin.GetPluginUI(EntryPointType.None, json, null);
                 }
                 else if (MainHamburgerMenu.HamburgerMenuIndex1StackPanel.Children.Count > 0)
                 {
-                    HamburgerMenuItem firstSelectedItemPtr = (HamburgerMenuItem)MainHamburgerMenu.HamburgerMenuIndex1StackPanel.Children[0];
-                    firstSelectedItemPtr.SetItemStatus(HamburgerMenuItem.ItemStatus.Select);
-                    lastSelectedItemID = firstSelectedItemPtr.ItemID;
-                    MainPageFrame.Content = pluginInfoDict[firstSelectedItemPtr.ItemID].BriveriaPlugin.GetPluginUI(EntryPointType.None, json, null);
+                    HamburgerMenuItem firstItem = (HamburgerMenuItem)MainHamburgerMenu.HamburgerMenuIndex1StackPanel.Children[0];
+                    firstItem.SetItemStatus(HamburgerMenuItem.ItemStatus.Select);
+                    lastSelectedItemID = firstItem.ItemID;
+                    MainPageFrame.Content = pluginInfoDict[firstItem.ItemID].BriveriaPlugin.GetPluginUI(EntryPointType.None, json, null);
                 }
                 else if (MainHamburgerMenu.HamburgerMenuIndex2StackPanel.Children.Count > 0)
                 {
-                    HamburgerMenuItem firstSelectedItemPtr = (HamburgerMenuItem)MainHamburgerMenu.HamburgerMenuIndex2StackPanel.Children[0];
-                    firstSelectedItemPtr.SetItemStatus(HamburgerMenuItem.ItemStatus.Select);
-                    lastSelectedItemID = firstSelectedItemPtr.ItemID;
-                    MainPageFrame.Content = pluginInfoDict[firstSelectedItemPtr.ItemID].BriveriaPlugin.GetPluginUI(EntryPointType.None, json, null);
+                    HamburgerMenuItem firstItem = (HamburgerMenuItem)MainHamburgerMenu.HamburgerMenuIndex2StackPanel.Children[0];
+                    firstItem.SetItemStatus(HamburgerMenuItem.ItemStatus.Select);
+                    lastSelectedItemID = firstItem.ItemID;
+                    MainPageFrame.Content = pluginInfoDict[firstItem.ItemID].BriveriaPlugin.GetPluginUI(EntryPointType.None, json, null);
                 }
             }
             // A startup argument containing "briveria-support:" overrides the default first page.
@@ -417,7 +413,7 @@ namespace TaldeNo
 
         private void MainHamburgerMenu_MenuButtonClick(object sender, EventArgs e)
         {
-            if (MainHamburgerMenu.IsMenuExpand == true)
+            if (MainHamburgerMenu.IsMenuExpand)
             {
                 // At a window width of 640 or less, the placeholder column stays collapsed at 56
                 // even when the menu expands.
@@ -443,7 +439,7 @@ namespace TaldeNo
             {
                 // Clicks are ignored while the menu is frozen or until hamburgerBtnTimer sets
                 // isHamburgerBtnCanClick back, which debounces rapid clicks.
-                if (hamburgerMenuStatus == HamburgerMenuStatus.Freeze || isHamburgerBtnCanClick == false)
+                if (hamburgerMenuStatus == HamburgerMenuStatus.Freeze || !isHamburgerBtnCanClick)
                 {
                     return;
                 }

@@ -174,7 +174,7 @@ namespace TaldeNo
 
             new Thread(() =>
             {
-                LogManager.Log($"Start broadcast init2 to plugin", LogManager.LogLevel.Critical);
+                LogManager.Log("Start broadcast init2 to plugin", LogManager.LogLevel.Critical);
                 InvokeEventBroadcastDataToPlugin(mainWindowUUID, jsonCommand, isPrintLog: true);
             })
             { IsBackground = true }.Start();
@@ -186,10 +186,10 @@ namespace TaldeNo
         /// </summary>
         private void InvokeEventPluginLanguageChange(string languageCode)
         {
-            Delegate[] delagates = EventPluginLanguageChange?.GetInvocationList();
-            if (delagates != null)
+            Delegate[] delegates = EventPluginLanguageChange?.GetInvocationList();
+            if (delegates != null)
             {
-                foreach (Delegate del in delagates)
+                foreach (Delegate del in delegates)
                 {
                     try
                     {
@@ -211,10 +211,10 @@ namespace TaldeNo
         /// </summary>
         private void InvokeEventBroadcastDataToPlugin(int senderID, JObject jsonRequest, bool isPrintLog = false)
         {
-            Delegate[] delagates = EventBroadcastDataToPlugin?.GetInvocationList();
-            if (delagates != null)
+            Delegate[] delegates = EventBroadcastDataToPlugin?.GetInvocationList();
+            if (delegates != null)
             {
-                foreach (Delegate del in delagates)
+                foreach (Delegate del in delegates)
                 {
                     try
                     {
@@ -245,10 +245,10 @@ namespace TaldeNo
         /// </summary>
         private void InvokeEventPluginUIThemeChange(int style, int theme)
         {
-            Delegate[] delagates = EventPluginUIThemeChange?.GetInvocationList();
-            if (delagates != null)
+            Delegate[] delegates = EventPluginUIThemeChange?.GetInvocationList();
+            if (delegates != null)
             {
-                foreach (Delegate del in delagates)
+                foreach (Delegate del in delegates)
                 {
                     try
                     {
@@ -314,7 +314,7 @@ namespace TaldeNo
                 // The count must equal the number of threads started below. Each thread signals
                 // exactly once, so IsSet means every plugin has finished.
                 int taskCount = pluginInfoDict.Count;
-                using (CountdownEvent countDownEvnet = new CountdownEvent(taskCount))
+                using (CountdownEvent countdownEvent = new CountdownEvent(taskCount))
                 {
                     // Since C# 5, each foreach iteration gets a fresh pluginInfo variable, so
                     // every thread captures its own plugin entry and not the last one.
@@ -341,11 +341,11 @@ namespace TaldeNo
                             // that exception is logged here.
                             try
                             {
-                                countDownEvnet.Signal();
+                                countdownEvent.Signal();
                             }
                             catch (Exception ex)
                             {
-                                LogManager.Log($"{pluginCOMMPath}, CountDownEvnet Signal Exception Message = {ex.Message}, StackTrace = {ex.StackTrace}", LogManager.LogLevel.Exception);
+                                LogManager.Log($"{pluginCOMMPath}, countdownEvent Signal Exception Message = {ex.Message}, StackTrace = {ex.StackTrace}", LogManager.LogLevel.Exception);
                             }
                         })
                         { IsBackground = true }.Start();
@@ -355,12 +355,12 @@ namespace TaldeNo
                         // Wait returns after the timeout even if some plugins are still running.
                         // Those threads are background threads, so they do not keep the process
                         // alive.
-                        countDownEvnet.Wait(waitms);
-                        isAllResponded = countDownEvnet.IsSet;
+                        countdownEvent.Wait(waitms);
+                        isAllResponded = countdownEvent.IsSet;
                     }
                     catch (Exception ex)
                     {
-                        LogManager.Log($"CountDownEvnet Wait Exception Message = {ex.Message}, StackTrace = {ex.StackTrace}", LogManager.LogLevel.Exception);
+                        LogManager.Log($"countdownEvent Wait Exception Message = {ex.Message}, StackTrace = {ex.StackTrace}", LogManager.LogLevel.Exception);
                     }
                 }
             });
@@ -399,12 +399,11 @@ namespace TaldeNo
             {
                 try
                 {
-                    COPYDATASTRUCT mycopydata = new COPYDATASTRUCT();
-                    mycopydata = (COPYDATASTRUCT)Marshal.PtrToStructure(lparam, typeof(COPYDATASTRUCT));
+                    COPYDATASTRUCT copyData = (COPYDATASTRUCT)Marshal.PtrToStructure(lparam, typeof(COPYDATASTRUCT));
 
                     if ((int)wparam == LaunchByURI)
                     {
-                        SwitchUIContentByURI(mycopydata.lpData);
+                        SwitchUIContentByURI(copyData.lpData);
                     }
                 }
                 catch (Exception ex)
@@ -771,7 +770,7 @@ namespace TaldeNo
         /// </summary>
         private void OnBRIVERIATutorialFinished()
         {
-            LogManager.Log($"Start", LogManager.LogLevel.Critical);
+            LogManager.Log("Start", LogManager.LogLevel.Critical);
 
             try
             {
@@ -787,7 +786,7 @@ namespace TaldeNo
                 MainPageGrid.Visibility = System.Windows.Visibility.Visible;
             }));
 
-            LogManager.Log($"End", LogManager.LogLevel.Critical);
+            LogManager.Log("End", LogManager.LogLevel.Critical);
         }
 
         private void OnTutorialPPBroadcast(JObject jsonRequest)

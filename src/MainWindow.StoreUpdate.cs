@@ -334,8 +334,7 @@ namespace TaldeNo
 
             await Task.Run(() =>
             {
-                int count = childPluginPaths.Count;
-                using (CountdownEvent countDownEvnet = new CountdownEvent(count))
+                using (CountdownEvent countdownEvent = new CountdownEvent(childPluginPaths.Count))
                 {
                     void LoadPlugin(string pluginPath)
                     {
@@ -358,11 +357,11 @@ namespace TaldeNo
                         // is logged here.
                         try
                         {
-                            countDownEvnet.Signal();
+                            countdownEvent.Signal();
                         }
                         catch (Exception ex)
                         {
-                            LogManager.Log("CountDownEvnet Signal exception = " + ex.Message, LogManager.LogLevel.Exception, "LoadChildPlugins");
+                            LogManager.Log("countdownEvent Signal exception = " + ex.Message, LogManager.LogLevel.Exception, "LoadChildPlugins");
                         }
                     }
 
@@ -374,11 +373,11 @@ namespace TaldeNo
                     {
                         // 60 * 1000 ms = 60 seconds; a timeout returns false and is not logged,
                         // and the loaded list is then built from whatever finished.
-                        countDownEvnet.Wait(60 * 1000);
+                        countdownEvent.Wait(60 * 1000);
                     }
                     catch (Exception ex)
                     {
-                        LogManager.Log("CountDownEvnet Wait exception = " + ex.Message, LogManager.LogLevel.Exception, "LoadChildPlugins");
+                        LogManager.Log("countdownEvent Wait exception = " + ex.Message, LogManager.LogLevel.Exception, "LoadChildPlugins");
                     }
                 }
             });

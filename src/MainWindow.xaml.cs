@@ -44,7 +44,7 @@ namespace TaldeNo
         private bool isBusyStringIncludeSWMG;
         private bool isQueuePluginRequest;
         //Set MainWindow's hamburger menu status.
-        private MainWindow.HamburgerMenuStatus hamburgerMenuStatus;
+        private HamburgerMenuStatus hamburgerMenuStatus;
         //Set to record last selected Hamburger menu item ID.
         private int lastSelectedItemID;
         //Set to record extra CommonPlugin info. 
@@ -75,7 +75,7 @@ namespace TaldeNo
         private object _lock = new object();
 
         //Set to record check update status, then we can know whether want to check only once.
-        private UpdateManager.CheckUpdateStatus asciCheckUpdateState = TaldeNo.Managers.UpdateManager.CheckUpdateStatus.FinishDoNothing;
+        private UpdateManager.CheckUpdateStatus asciCheckUpdateState = UpdateManager.CheckUpdateStatus.FinishDoNothing;
         private string asciUpdateVersion = "";
         //Set to record busy descriptions
         private List<string> busyDescriptionList = new List<string>();
@@ -420,7 +420,7 @@ namespace TaldeNo
             {
                 Task.Run(async () =>
                 {
-                    await WriteIsHelloRegistry("SOFTWARE\\BRIVERIA\\BRIVERIA System Control Interface\\BriveriaSoftwareManager\\isHello", 2, RegistryValueKind.DWord).ContinueWith((prefix) =>
+                    await WriteIsHelloRegistry("SOFTWARE\\BRIVERIA\\BRIVERIA System Control Interface\\BriveriaSoftwareManager\\isHello", 2, RegistryValueKind.DWord).ContinueWith((task) =>
                     {
                         return 2;
                     });
@@ -436,13 +436,13 @@ namespace TaldeNo
                 // An absent value or DefaultWindowMode means the app follows the Windows theme,
                 // and isDefaultTheme records this so OnDefaultThemeChanged can react. Any other
                 // stored value is a fixed theme chosen by the user.
-                object currentRegionValue = Windows.Storage.ApplicationData.Current.LocalSettings.Values["ThemeStatus"];
-                if (currentRegionValue == null)
+                object storedThemeStatus = Windows.Storage.ApplicationData.Current.LocalSettings.Values["ThemeStatus"];
+                if (storedThemeStatus == null)
                 {
                     isDefaultTheme = true;
                     themeStatus = (int)ThemeDetectManager.GetWindowsTheme();
                 }
-                else if ((int)currentRegionValue == (int)DeviceTheme.DefaultWindowMode)
+                else if ((int)storedThemeStatus == (int)DeviceTheme.DefaultWindowMode)
                 {
                     isDefaultTheme = true;
                     themeStatus = (int)ThemeDetectManager.GetWindowsTheme();
@@ -450,7 +450,7 @@ namespace TaldeNo
                 else
                 {
                     isDefaultTheme = false;
-                    themeStatus = (int)currentRegionValue;
+                    themeStatus = (int)storedThemeStatus;
                 }
             }
             catch (Exception ex)
@@ -463,9 +463,9 @@ namespace TaldeNo
             ChangeUIWithTheme(themeStatus);
 
             //Register for theme chaged
-            ThemeDetectManager th = new ThemeDetectManager();
-            th.ThemeChanged += new EventHandler<int>(OnDefaultThemeChanged);
-            th.StartDetectThemeChanged();
+            ThemeDetectManager themeDetectManager = new ThemeDetectManager();
+            themeDetectManager.ThemeChanged += OnDefaultThemeChanged;
+            themeDetectManager.StartDetectThemeChanged();
             LogManager.Log("End", LogManager.LogLevel.Critical);
         }
 
@@ -480,7 +480,7 @@ namespace TaldeNo
                 GlobalVariable.BILogger = new BIMain();
                 GlobalVariable.BILogger.InitBIFunction();
                 GlobalVariable.BILogger.SetBIServerByRegion(GlobalVariable.currentWebApiRegion);
-                GlobalVariable.BILogger.SendUpdateEventToAppDeals += new EventHandler<AppDealsEventArgs>(OnSendUpdateEvent);
+                GlobalVariable.BILogger.SendUpdateEventToAppDeals += OnSendUpdateEvent;
                 CheckActivation();
                 LogManager.Log("End", LogManager.LogLevel.None);
             });
@@ -531,9 +531,7 @@ namespace TaldeNo
                 await InitDeviceStatus();
 
                 ShowLoadingPercentage(30);
-                // This local shadows the startTime field and only measures how long plugin loading
-                // takes.
-                DateTime startTime = DateTime.Now;
+                DateTime loadStartTime = DateTime.Now;
                 LogManager.Log("Start load all dll", LogManager.LogLevel.Critical);                
                 await LoadPreloadPlugin();
                 ShowLoadingPercentage(40);                
@@ -544,7 +542,7 @@ namespace TaldeNo
                 {
                     // When the tutorial plugin loads, the background work flow is skipped. It runs
                     // when the tutorial is not needed or fails to load.
-                    isRunBackgroundWorkFlow = await LoadTutorialPlugin() ? false : true;
+                    isRunBackgroundWorkFlow = !await LoadTutorialPlugin();
                 }
                 else
                 {
@@ -552,8 +550,8 @@ namespace TaldeNo
                 }
                 ShowLoadingPercentage(60);
                 await LoadHamburgerMenuPlugins();
-                TimeSpan dealTime = DateTime.Now - startTime;
-                LogManager.Log($"End load all dll, total time = {dealTime}", LogManager.LogLevel.Critical);
+                TimeSpan loadTime = DateTime.Now - loadStartTime;
+                LogManager.Log($"End load all dll, total time = {loadTime}", LogManager.LogLevel.Critical);
                 ShowLoadingPercentage(70);
                 await InitMainPageHamburgerMenuItemAsync();
                 //Subscribed once the plugins listen and the first page shows: a toast click that started the app arrives as soon as this is subscribed.
