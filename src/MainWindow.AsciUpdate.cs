@@ -31,14 +31,14 @@ namespace TaldeNo
         {
             if (status == UpdateStatus.Updating)
             {
-                DoubleAnimation QuickActionHideAnimation = new DoubleAnimation
+                DoubleAnimation slideAnimation = new DoubleAnimation
                 {
                     From = (FrameGrid.ActualHeight / 2),
                     To = 0,
                     Duration = TimeSpan.FromMilliseconds(600)
                 };
 
-                DoubleAnimation QuickActionOpacityAnimation = new DoubleAnimation
+                DoubleAnimation fadeAnimation = new DoubleAnimation
                 {
                     From = 0,
                     To = 1,
@@ -48,18 +48,18 @@ namespace TaldeNo
                 UpdatingIcon.Visibility = Visibility.Visible;
                 var UpdatingTextBinding = new Binding
                 {
-                    Path = new PropertyPath("[" + "string3-36" + "]"),
+                    Path = new PropertyPath("[string3-36]"),
                     Mode = BindingMode.OneWay,
                     UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
                 };
                 UpdatingTB.SetBinding(TextBlock.TextProperty, UpdatingTextBinding);
                 UpdatingStatus.Visibility = Visibility.Visible;
-                OpacityTransform.BeginAnimation(TranslateTransform.YProperty, QuickActionHideAnimation);
-                UpdatingStatus.BeginAnimation(UIElement.OpacityProperty, QuickActionOpacityAnimation);
+                OpacityTransform.BeginAnimation(TranslateTransform.YProperty, slideAnimation);
+                UpdatingStatus.BeginAnimation(UIElement.OpacityProperty, fadeAnimation);
             }
             else
             {
-                DoubleAnimation QuickActionHideAnimation = new DoubleAnimation
+                DoubleAnimation slideAnimation = new DoubleAnimation
                 {
                     From = 0,
                     To = -1 * UpdatingStatus.ActualHeight,
@@ -67,17 +67,17 @@ namespace TaldeNo
                 };
                 // Both outgoing animations wait one second, so the success or failure text stays
                 // readable before the banner leaves.
-                QuickActionHideAnimation.BeginTime = TimeSpan.FromSeconds(1);
-                DoubleAnimation QuickActionOpacityAnimation = new DoubleAnimation
+                slideAnimation.BeginTime = TimeSpan.FromSeconds(1);
+                DoubleAnimation fadeAnimation = new DoubleAnimation
                 {
                     From = 1,
                     To = 0,
                     Duration = TimeSpan.FromMilliseconds(600)
                 };
-                QuickActionOpacityAnimation.BeginTime = TimeSpan.FromSeconds(1);
+                fadeAnimation.BeginTime = TimeSpan.FromSeconds(1);
                 // The fail dialog is opened only after the fade-out ends and the banner is
                 // collapsed, so the dialog never overlaps the banner.
-                QuickActionOpacityAnimation.Completed += (sender, e) =>
+                fadeAnimation.Completed += (sender, e) =>
                 {
                     UpdatingStatus.Visibility = Visibility.Collapsed;
                     if (status == UpdateStatus.Fail)
@@ -100,7 +100,7 @@ namespace TaldeNo
                 {
                     var UpdatingTextBinding = new Binding
                     {
-                        Path = new PropertyPath("[" + "string3-3-3-3" + "]"),
+                        Path = new PropertyPath("[string3-3-3-3]"),
                         Mode = BindingMode.OneWay,
                         UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
                     };
@@ -110,14 +110,14 @@ namespace TaldeNo
                 {
                     var UpdatingTextBinding = new Binding
                     {
-                        Path = new PropertyPath("[" + "string3-3-3-2" + "]"),
+                        Path = new PropertyPath("[string3-3-3-2]"),
                         Mode = BindingMode.OneWay,
                         UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
                     };
                     UpdatingTB.SetBinding(TextBlock.TextProperty, UpdatingTextBinding);
                 }
-                OpacityTransform.BeginAnimation(TranslateTransform.YProperty, QuickActionHideAnimation);
-                UpdatingStatus.BeginAnimation(UIElement.OpacityProperty, QuickActionOpacityAnimation);
+                OpacityTransform.BeginAnimation(TranslateTransform.YProperty, slideAnimation);
+                UpdatingStatus.BeginAnimation(UIElement.OpacityProperty, fadeAnimation);
             }
         }
 
@@ -203,12 +203,12 @@ namespace TaldeNo
                             {
                                 updateWindow.ContentName.HorizontalAlignment = HorizontalAlignment.Left;
                                 updateWindow.ContentName.Text = (DataContext as TranslationSource)["string0-29-1"] + "\n\n";
-                                foreach (var des in busyDescriptionList)
+                                foreach (var description in busyDescriptionList)
                                 {
                                     updateWindow.ContentName.Text += "\t";
-                                    updateWindow.ContentName.Text += des;
+                                    updateWindow.ContentName.Text += description;
                                     updateWindow.ContentName.Text += "\n";
-                                    if (des.Contains("BriveriaSoftManager"))
+                                    if (description.Contains("BriveriaSoftManager"))
                                     {
                                         // This flag is set while the list is being built. The
                                         // dialog is then skipped, isUserSelectedUpdateASCI stays
@@ -582,18 +582,18 @@ namespace TaldeNo
                     //CheckRegionDialogFlow
                     if (ApplicationData.Current.LocalSettings.Values["DoNotShowRegionWarningAgain"] == null)
                     {
-                        var currentRegionReslut = RegionManager.CheckRegionFlow();
-                        LogManager.Log($"CheckRegionWithThread result = {currentRegionReslut.ToString()}");
+                        var currentRegionResult = RegionManager.CheckRegionFlow();
+                        LogManager.Log($"CheckRegionWithThread result = {currentRegionResult.ToString()}");
                         // Initial means no region was determined, so no warning is shown. The enum
                         // name is compared with the configured region string.
-                        if ((currentRegionReslut != RegionResult.Initial) && (currentRegionReslut.ToString() != GlobalVariable.currentWebApiRegion) && IsShowWebApiRegionSwitchDialog())
+                        if ((currentRegionResult != RegionResult.Initial) && (currentRegionResult.ToString() != GlobalVariable.currentWebApiRegion) && IsShowWebApiRegionSwitchDialog())
                         {
                             await Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
                             {
                                 ShowLoadingPage(2);
                                 // A WW result makes the warning required, and every other
                                 // mismatching region makes it optional.
-                                var regionWarningWindow = new RegionWarningDialog(currentRegionReslut == RegionResult.WW ? RegionWarningDialog.CustomWindowStyle.UserIntoWWWarning : RegionWarningDialog.CustomWindowStyle.UserIntoCNWarning);
+                                var regionWarningWindow = new RegionWarningDialog(currentRegionResult == RegionResult.WW ? RegionWarningDialog.CustomWindowStyle.UserIntoWWWarning : RegionWarningDialog.CustomWindowStyle.UserIntoCNWarning);
                                 regionWarningWindow.Owner = Application.Current.MainWindow;
                                 if (regionWarningWindow.ShowDialog().Value)
                                 {

@@ -366,13 +366,13 @@ namespace TaldeNo
                     // Set initial UI
                     MainHamburgerMenu.UserIcon = new BitmapImage(new Uri("pack://application:,,,/Images/MainPageIcons/icon_avatar@3x.png"));
 
-                    Binding avatarBinding = new Binding
+                    Binding userNameBinding = new Binding
                     {
                         Path = new PropertyPath("[string0-11]"),
                         Mode = BindingMode.OneWay,
                         UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged,
                     };
-                    MainHamburgerMenu.SetBinding(HamburgerMenu.UserNameProperty, avatarBinding);
+                    MainHamburgerMenu.SetBinding(HamburgerMenu.UserNameProperty, userNameBinding);
                 }
             }));
         }
@@ -502,13 +502,13 @@ namespace TaldeNo
                         {
                             broadcast_list.Add("MainWindow:Home:TaldeNo_Hello");
                         }
-                        foreach (var obj in broadcast_list)
+                        foreach (var receiverPath in broadcast_list)
                         {
                             // Paths that no plugin has registered are skipped, and only the first
                             // plugin ID under a path receives the data.
-                            if (pluginCOMMPathToIdDict.ContainsKey(obj))
+                            if (pluginCOMMPathToIdDict.ContainsKey(receiverPath))
                             {
-                                pluginInfoDict[pluginCOMMPathToIdDict[obj][0]].BriveriaPlugin.SetPluginData(mainWindowUUID, jsonResult, args.ByteEventUpdate);
+                                pluginInfoDict[pluginCOMMPathToIdDict[receiverPath][0]].BriveriaPlugin.SetPluginData(mainWindowUUID, jsonResult, args.ByteEventUpdate);
                             }
 
                         }
@@ -552,8 +552,7 @@ namespace TaldeNo
                 {
                     foreach (var description in (JArray)jsonRequest["Parameters"][0]["Description"])
                     {
-                        string s = (string)description;
-                        descriptionList.Add(s);
+                        descriptionList.Add((string)description);
                     }
                 }
 
@@ -649,8 +648,7 @@ namespace TaldeNo
                             proc.Start();
                             // Waits at most 60000 ms (60 s). After a timeout the helper is left
                             // running and only the timeout is logged.
-                            bool r = proc.WaitForExit(60000);
-                            if (r)
+                            if (proc.WaitForExit(60000))
                             {
                                 LogManager.Log($"process.ExitCode = {proc.ExitCode}", LogManager.LogLevel.Critical);
                                 // Only exit code 1 reloads the current page. Other exit codes are

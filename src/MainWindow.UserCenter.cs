@@ -459,10 +459,10 @@ namespace TaldeNo
             string languageTWCN = "";
             // Takes the part after the first comma of the language code. For example, "zh,TW"
             // gives "TW". With no comma, or a comma at index 0, the value stays "".
-            int temp = GlobalVariable.currentLanguageCode.IndexOf(",");
-            if (temp > 0)
+            int commaIndex = GlobalVariable.currentLanguageCode.IndexOf(",");
+            if (commaIndex > 0)
             {
-                languageTWCN = GlobalVariable.currentLanguageCode.Substring(temp + 1);
+                languageTWCN = GlobalVariable.currentLanguageCode.Substring(commaIndex + 1);
             }
             string greetingString = GreetingManager.GetGreeting(languageTWCN);
             // A greeting from GreetingManager overrides the local rotation and stops the timer.
@@ -559,8 +559,8 @@ namespace TaldeNo
                     // skips the rest of the greeting setup.
                     if (DateTime.Today.ToString("MM-dd",
                            new CultureInfo("en-us")) ==
-                           ((DateTime)DateTime.Parse(userBirthday,
-                           new CultureInfo("en-us"))).ToString("MM-dd"))
+                           DateTime.Parse(userBirthday,
+                           new CultureInfo("en-us")).ToString("MM-dd"))
                     {
                         greetingList.Add("Greeting_NOTICE_HAPPY_BIRTHDAY");
                     }
