@@ -20,7 +20,7 @@ namespace TaldeNo.Managers
 			// Group 0 is the only group with mixed flags. HWSettings and SystemDiagnosis are "0"
 			// for supportNoService and supportNonBRIVERIA, LiveUpdate is "0" for
 			// supportNonBRIVERIA, and SystemDiagnosis and LiveUpdate are "0" for supportS.
-			configJsonObject.HamburgerMenuIndex0Item = new BriveriaPluginItem[4]
+			configJsonObject.HamburgerMenuIndex0Item = new BriveriaPluginItem[]
 			{
 				new BriveriaPluginItem
 				{
@@ -74,7 +74,7 @@ namespace TaldeNo.Managers
 				}
 			};
 			// Every module in group 1 has all seven flags set to "1".
-			configJsonObject.HamburgerMenuIndex1Item = new BriveriaPluginItem[3]
+			configJsonObject.HamburgerMenuIndex1Item = new BriveriaPluginItem[]
 			{
 				new BriveriaPluginItem
 				{
@@ -114,7 +114,7 @@ namespace TaldeNo.Managers
 				}
 			};
 			// Every module in group 2 has all seven flags set to "1".
-			configJsonObject.HamburgerMenuIndex2Item = new BriveriaPluginItem[3]
+			configJsonObject.HamburgerMenuIndex2Item = new BriveriaPluginItem[]
 			{
 				new BriveriaPluginItem
 				{
@@ -155,7 +155,7 @@ namespace TaldeNo.Managers
 			};
 			// Preload, common and tutorial each hold a one-element array, with every flag set to
 			// "1".
-			configJsonObject.BriveriaPreloadItem = new BriveriaPluginItem[1]
+			configJsonObject.BriveriaPreloadItem = new BriveriaPluginItem[]
 			{
 				new BriveriaPluginItem
 				{
@@ -170,7 +170,7 @@ namespace TaldeNo.Managers
 					supportNUC = "1"
 				}
 			};
-			configJsonObject.BriveriaCommonItem = new BriveriaPluginItem[1]
+			configJsonObject.BriveriaCommonItem = new BriveriaPluginItem[]
 			{
 				new BriveriaPluginItem
 				{
@@ -185,7 +185,7 @@ namespace TaldeNo.Managers
 					supportNUC = "1"
 				}
 			};
-			configJsonObject.BriveriaTutorialItem = new BriveriaPluginItem[1]
+			configJsonObject.BriveriaTutorialItem = new BriveriaPluginItem[]
 			{
 				new BriveriaPluginItem
 				{

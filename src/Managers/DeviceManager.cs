@@ -160,28 +160,27 @@ namespace TaldeNo.Managers
         public static async Task<TaldeNoDeviceStatus> GetDeviceStatusAsync()
         {
             LogManager.Log("Start", LogManager.LogLevel.Critical, "GetDeviceStatusAsync");
-            TaldeNoDeviceStatus tempDeviceStatus;
-            if (GetLocalSettingValue(DEVICE_STATUS_KEY, out tempDeviceStatus))
+            TaldeNoDeviceStatus storedDeviceStatus;
+            if (GetLocalSettingValue(DEVICE_STATUS_KEY, out storedDeviceStatus))
             {
                 // This task is not awaited, so an exception inside it is never seen by the caller.
                 Task.Run(async () => {
                     TaldeNoDeviceStatus currentDeviceStatus = await GetDeviceStatusFromEnumerationAsync();
-                    if (currentDeviceStatus != tempDeviceStatus)
+                    if (currentDeviceStatus != storedDeviceStatus)
                     {
                         SaveLocalSettingValue(DEVICE_STATUS_KEY, currentDeviceStatus);
                         LogManager.Log($"Update device status in background, currentDeviceStatus = {currentDeviceStatus}", LogManager.LogLevel.Critical, "GetDeviceStatusAsync");
                     }
                 });
-                LogManager.Log($"GetDeviceStatusAsync result = {tempDeviceStatus}", LogManager.LogLevel.Critical, "GetDeviceStatusAsync");
-                return tempDeviceStatus;
+                LogManager.Log($"GetDeviceStatusAsync result = {storedDeviceStatus}", LogManager.LogLevel.Critical, "GetDeviceStatusAsync");
+                return storedDeviceStatus;
             }
             else
             {
-                TaldeNoDeviceStatus currentDeviceStatus = await GetDeviceStatusFromEnumerationAsync();
-                tempDeviceStatus = currentDeviceStatus;
-                SaveLocalSettingValue(DEVICE_STATUS_KEY, tempDeviceStatus);
-                LogManager.Log($"[First Time] GetDeviceStatusAsync result = {tempDeviceStatus}", LogManager.LogLevel.Critical, "GetDeviceStatusAsync");
-                return tempDeviceStatus;
+                storedDeviceStatus = await GetDeviceStatusFromEnumerationAsync();
+                SaveLocalSettingValue(DEVICE_STATUS_KEY, storedDeviceStatus);
+                LogManager.Log($"[First Time] GetDeviceStatusAsync result = {storedDeviceStatus}", LogManager.LogLevel.Critical, "GetDeviceStatusAsync");
+                return storedDeviceStatus;
             }
         }
         public static async Task<TaldeNoDeviceStatus> GetDeviceStatusFromEnumerationAsync()

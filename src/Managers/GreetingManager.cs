@@ -38,16 +38,16 @@ namespace TaldeNo.Managers
             string result = "";
             try
             {
-                string jwtFile = GetGreetingFromServer(languageCode);
+                string announcementJson = GetGreetingFromServer(languageCode);
                 // GetGreetingFromServer returns "" and not null on failure. Deserializing "" gives
                 // null, so the loop throws and the catch returns "".
-                if (jwtFile != null)
+                if (announcementJson != null)
                 {
-                    JArray data = JsonConvert.DeserializeObject<JArray>(jwtFile);
+                    JArray data = JsonConvert.DeserializeObject<JArray>(announcementJson);
                     for (var i = 0; i < data.Count; i++)
                     {
-                        string tmpCate = (string)data[i]["Category"];
-                        if (tmpCate == "Greeting" &&
+                        string category = (string)data[i]["Category"];
+                        if (category == "Greeting" &&
                             DateTime.Now > DateTime.Parse((string)data[i]["StartDate"], new CultureInfo("en-US")) &&
                             DateTime.Now < DateTime.Parse((string)data[i]["EndDate"], new CultureInfo("en-US")))
                         {
@@ -71,8 +71,8 @@ namespace TaldeNo.Managers
                 string regionCode = (GlobalVariable.currentWebApiRegion == "CN") ? ".cn" : "";
                 // When the debug file is in local app data, announcements are fetched from the
                 // Debug path, not the Release path.
-                string servername = File.Exists(Path.Combine(ApplicationData.Current.LocalFolder.Path, DebugFileName)) ? "Debug" : "Release";
-                var webRequest = (HttpWebRequest)WebRequest.Create(string.Format(ServerUrl, regionCode, servername, languageCode));
+                string buildFolder = File.Exists(Path.Combine(ApplicationData.Current.LocalFolder.Path, DebugFileName)) ? "Debug" : "Release";
+                var webRequest = (HttpWebRequest)WebRequest.Create(string.Format(ServerUrl, regionCode, buildFolder, languageCode));
                 webRequest.Method = "GET";
                 webRequest.Timeout = 10000;
 
@@ -102,7 +102,7 @@ namespace TaldeNo.Managers
         /// AnnouncementData claim. Audience, issuer and lifetime are not checked. A token that
         /// fails the check gives "".
         /// </summary>
-        private static string Decrypt(string EncryptText)
+        private static string Decrypt(string jwt)
         {
             // These are built lazily in static fields that have no lock.
             if (RSA == null)
@@ -128,9 +128,9 @@ namespace TaldeNo.Managers
             var handler = new JwtSecurityTokenHandler();
             try
             {
-                handler.ValidateToken(EncryptText, ValidationParameters, out securityToken);
+                handler.ValidateToken(jwt, ValidationParameters, out securityToken);
                 var decodeToken = (JwtSecurityToken)securityToken;
-                LogManager.Log($"Valid Token Success !!", LogManager.LogLevel.Critical, "Decrypt");
+                LogManager.Log("Valid Token Success !!", LogManager.LogLevel.Critical, "Decrypt");
                 return decodeToken.Payload["AnnouncementData"].ToString();
 
             }

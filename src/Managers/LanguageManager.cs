@@ -10,20 +10,20 @@ namespace TaldeNo.Managers
         /// Takes a code like "xx,ar-SA" and uses only the part after the first comma. A comma at
         /// index 0 is kept and falls through to English. A null code throws.
         /// </summary>
-        public static ResourceDictionary GetResourceDictionary(string LanguageCode)
+        public static ResourceDictionary GetResourceDictionary(string languageCode)
         {
-            int found = LanguageCode.IndexOf(",");
+            int commaIndex = languageCode.IndexOf(",");
 
-            if (found > 0)
+            if (commaIndex > 0)
             {
-                LanguageCode = LanguageCode.Substring(found + 1);
+                languageCode = languageCode.Substring(commaIndex + 1);
             }
 
             var dict = new ResourceDictionary();
 
             // The match is exact and case-sensitive. Any code not listed, including "en-GB" or
             // lowercase forms, loads the English dictionary.
-            switch (LanguageCode)
+            switch (languageCode)
             {
                 case "ar-SA":
                     dict.Source = new Uri("pack://application:,,,/Resources/Language/StringResources.Arabic.xaml");

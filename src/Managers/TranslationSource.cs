@@ -36,13 +36,13 @@ namespace TaldeNo.Managers
                 }
                 else
                 {
-                    string resultString = (string)currentLangDict["string6-31-4"];
+                    string productName = (string)currentLangDict["string6-31-4"];
                     // For Arabic and Hebrew, the name is wrapped in a left-to-right mark and a
                     // right-to-left mark, so it shows correctly inside right-to-left text.
                     if (GlobalVariable.currentLanguageCode.Contains("ar-SA") || GlobalVariable.currentLanguageCode.Contains("he-IL"))
-                        resultString = "\u200E" + resultString + "\u200F";
+                        productName = "\u200E" + productName + "\u200F";
 
-                    return ((string)currentLangDict[key]).Replace("<%TaldeNo%>", resultString);
+                    return ((string)currentLangDict[key]).Replace("<%TaldeNo%>", productName);
                 }
             }
         }

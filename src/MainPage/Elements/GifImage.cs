@@ -67,12 +67,12 @@ namespace TaldeNo.MainPage.Elements
                 var delay = metadata?.GetQuery("/grctlext/Delay") as ushort?;
                 // GIF delays are in hundredths of a second. A missing or zero delay becomes 10,
                 // which is 100 ms, so frames never share one key time.
-                var _delay = delay == null || delay == 0 ? (ushort)10 : delay.Value;
+                var frameDelay = delay == null || delay == 0 ? (ushort)10 : delay.Value;
                 // Each frame starts when the delays before it have passed, and one loop lasts
                 // all the delays. Delays of 5, 0 and 20 give frames 0, 1 and 2 at 0 ms, 50 ms
                 // and 150 ms, and a loop of 350 ms.
                 animationKeyFrames.Add(new DiscreteInt32KeyFrame(i, KeyTime.FromTimeSpan(totalTime)));
-                totalTime += TimeSpan.FromMilliseconds(_delay * 10);
+                totalTime += TimeSpan.FromMilliseconds(frameDelay * 10);
             }
 
             _animation = new Int32AnimationUsingKeyFrames()
@@ -88,7 +88,7 @@ namespace TaldeNo.MainPage.Elements
         }
 
         public static readonly DependencyProperty FrameIndexProperty = DependencyProperty.
-            Register("FrameIndex", typeof(int), typeof(GifImage), new UIPropertyMetadata(0, new PropertyChangedCallback(ChangingFrameIndex)));
+            Register("FrameIndex", typeof(int), typeof(GifImage), new UIPropertyMetadata(0, ChangingFrameIndex));
 
         public static readonly DependencyProperty AutoStartProperty = DependencyProperty.
             Register("AutoStart", typeof(bool), typeof(GifImage), new UIPropertyMetadata(false, AutoStartPropertyChanged));

@@ -186,17 +186,17 @@ namespace TaldeNo.MainPage.Elements
                 BRIVERIAPluginInterface.CustomControls.CustomScrollViewer.CustomScrollViewer scrollViewer = sender as BRIVERIAPluginInterface.CustomControls.CustomScrollViewer.CustomScrollViewer;
                 // Any focused element other than a Button with Content gives null, which matches
                 // no entry.
-                string button = (e.OriginalSource as Button)?.Content?.ToString();
+                string buttonText = (e.OriginalSource as Button)?.Content?.ToString();
 
                 // The match is on display text, so two entries with the same text in that section
                 // would both trigger the jump. An empty second section has no last entry to
                 // jump from.
-                if (scrollViewer.VerticalOffset == scrollViewer.ScrollableHeight && this.HamburgerMenuIndex1StackPanel.Children.Count > 0 && button == ((HamburgerMenuItem)this.HamburgerMenuIndex1StackPanel.Children[this.HamburgerMenuIndex1StackPanel.Children.Count - 1]).TextContent)
+                if (scrollViewer.VerticalOffset == scrollViewer.ScrollableHeight && this.HamburgerMenuIndex1StackPanel.Children.Count > 0 && buttonText == ((HamburgerMenuItem)this.HamburgerMenuIndex1StackPanel.Children[this.HamburgerMenuIndex1StackPanel.Children.Count - 1]).TextContent)
                 {
                     // The third section must have at least one child, and that child must contain
                     // a part named "HamburgerMenuItemButton".
-                    Button item = ((Button)((HamburgerMenuItem)this.HamburgerMenuIndex2StackPanel.Children[0]).FindName("HamburgerMenuItemButton"));
-                    item.Focus();
+                    Button firstItemButton = (Button)((HamburgerMenuItem)this.HamburgerMenuIndex2StackPanel.Children[0]).FindName("HamburgerMenuItemButton");
+                    firstItemButton.Focus();
                     e.Handled = true;
                 }
 

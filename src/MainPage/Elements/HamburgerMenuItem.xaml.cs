@@ -136,17 +136,13 @@ namespace TaldeNo.MainPage.Elements
             set { SetValue(TextContentAutomationPropertiesNameProperty, value); }
         }
 
-        /// <summary>
-        /// The field name differs from the registered name "TextFontSize"; XAML binds by the
-        /// registered name.
-        /// </summary>
-        public static readonly DependencyProperty ItemFontSizeProperty =
+        public static readonly DependencyProperty TextFontSizeProperty =
            DependencyProperty.Register("TextFontSize", typeof(int), typeof(HamburgerMenuItem),
                new PropertyMetadata(14));
         public int TextFontSize
         {
-            get { return (int)GetValue(ItemFontSizeProperty); }
-            set { SetValue(ItemFontSizeProperty, value); }
+            get { return (int)GetValue(TextFontSizeProperty); }
+            set { SetValue(TextFontSizeProperty, value); }
         }
 
         public static readonly DependencyProperty TextColorProperty =
@@ -342,18 +338,18 @@ namespace TaldeNo.MainPage.Elements
         /// </summary>
         public void UpdateItemTextContentAutomationPropertiesName()
         {
-            string AutomationPropertiesNameToolTip = TextContent;
+            string automationName = TextContent;
             if (this.NotificationSymbolVisibility == Visibility.Visible)
             {
                 // DataContext must be a TranslationSource whenever either suffix applies;
                 // otherwise the cast gives null and the call throws.
-                AutomationPropertiesNameToolTip += " " + (this.DataContext as TranslationSource).GetOriginString("string15-45-02");
+                automationName += " " + (this.DataContext as TranslationSource).GetOriginString("string15-45-02");
             }
             if (itemStatus == ItemStatus.Select)
             {
-                AutomationPropertiesNameToolTip += " " + (this.DataContext as TranslationSource).GetOriginString("string0-40");
+                automationName += " " + (this.DataContext as TranslationSource).GetOriginString("string0-40");
             }
-            TextContentAutomationPropertiesName = AutomationPropertiesNameToolTip;
+            TextContentAutomationPropertiesName = automationName;
         }
     }
 }
