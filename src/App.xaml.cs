@@ -321,7 +321,6 @@ namespace TaldeNo
 
         private static void SendMessageTimeoutEx(IntPtr targetHandle, int functionId, string data, int id = 0)
         {
-            IntPtr lpdwresult = IntPtr.Zero;
             // Encoding.Default is the ANSI code page, which matches the LPStr marshaling. The +1
             // counts the terminating null, so "abc" gives 3 bytes and cbData 4.
             int cbSize = Encoding.Default.GetBytes(data).Length;
@@ -332,7 +331,7 @@ namespace TaldeNo
             cds.cbData = cbSize + 1;        // 要傳送字串的長度
             // Waits at most 1000 ms. The return value is ignored; failure is only logged through
             // the last Win32 error, which SetLastError makes available.
-            SendMessageTimeout(targetHandle, WM_COPYDATA, functionId, ref cds, SMTO_NORMAL, 1000, out lpdwresult);
+            SendMessageTimeout(targetHandle, WM_COPYDATA, functionId, ref cds, SMTO_NORMAL, 1000, out _);
 
             int lastError = Marshal.GetLastWin32Error();
             if (lastError != 0)

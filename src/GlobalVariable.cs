@@ -109,9 +109,5 @@ namespace TaldeNo
         /// Null until set; check it before logging through it.
         /// </summary>
         public static BI.BIMain BILogger = null;
-
-        public GlobalVariable()
-        {
-        }
     }
 }

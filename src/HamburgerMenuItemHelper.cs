@@ -24,9 +24,9 @@ namespace TaldeNo
                 {
                     // A stored value that is not a bool throws here and also ends in the default
                     // true.
-                    bool bRet = (bool)value;
-                    LogManager.Log("GetIsHamburgerMenuOpen = " + bRet.ToString(), LogManager.LogLevel.Critical);
-                    return bRet;
+                    bool isOpen = (bool)value;
+                    LogManager.Log("GetIsHamburgerMenuOpen = " + isOpen.ToString(), LogManager.LogLevel.Critical);
+                    return isOpen;
                 }
             }
             catch (Exception e)
@@ -277,8 +277,7 @@ namespace TaldeNo
             byte r = (byte)(Convert.ToUInt32(hex.Substring(2, 2), 16));
             byte g = (byte)(Convert.ToUInt32(hex.Substring(4, 2), 16));
             byte b = (byte)(Convert.ToUInt32(hex.Substring(6, 2), 16));
-            SolidColorBrush result = new SolidColorBrush(Color.FromArgb(a, r, g, b));
-            return result;
+            return new SolidColorBrush(Color.FromArgb(a, r, g, b));
         }
 
         /// <summary>

@@ -70,10 +70,10 @@ namespace TaldeNo
         {
             // Values longer than 254 characters are cut short, since one slot is kept for the
             // terminating null.
-            StringBuilder temp = new StringBuilder(255);
+            StringBuilder buffer = new StringBuilder(255);
             // A missing section, key or file gives an empty string, not an error.
-            int i = GetPrivateProfileString(Section, Key, "", temp, 255, this.path);
-            return temp.ToString();
+            GetPrivateProfileString(Section, Key, "", buffer, 255, this.path);
+            return buffer.ToString();
         }
 
         /// <summary>
@@ -85,8 +85,7 @@ namespace TaldeNo
         public int IniReadIntValue(string Section, string Key)
         {
             // A missing key gives 0, so 0 cannot be told apart from "not set".
-            int intValue = GetPrivateProfileInt(Section, Key, 0, this.path);
-            return intValue;
+            return GetPrivateProfileInt(Section, Key, 0, this.path);
         }
 
         /// <summary>

@@ -16,29 +16,27 @@ internal class FullScreenDetectionHelper
     /// Returns the foreground window title with 0 when whitelisted, otherwise the int of
     /// FullScreenType Activate or Deactivate.
     /// </summary>
-    public static (string ProcessName, int Result) IsWallpaperOverLay(IntPtr WallpaperWindowHandle)
+    public static (string WindowTitle, int Result) IsWallpaperOverLay(IntPtr WallpaperWindowHandle)
     {
         int result = -1;
 
 
-        // The handle is a window handle, not a process handle; the "process name" is its title
-        // text.
-        IntPtr processHandle = WindowsApi.GetForegroundWindow();
+        IntPtr foregroundWindow = WindowsApi.GetForegroundWindow();
         StringBuilder builder = new StringBuilder(512);
-        WindowsApi.GetWindowText(processHandle, builder, builder.Capacity);
-        string processName = builder.ToString();
+        WindowsApi.GetWindowText(foregroundWindow, builder, builder.Capacity);
+        string windowTitle = builder.ToString();
 
         // Shell, taskbar and overlay windows never count as full-screen, so they short-circuit
         // with 0.
-        if (IsWhitelistedClass(processHandle) || processName == "DestructibleWindow")
-            return (processName, 0);
+        if (IsWhitelistedClass(foregroundWindow) || windowTitle == "DestructibleWindow")
+            return (windowTitle, 0);
 
 
         // 取得全螢幕應用程式的視窗大小
-        WindowsApi.GetWindowRect(processHandle, out var processRect);
+        WindowsApi.GetWindowRect(foregroundWindow, out var windowRect);
 
         // 取得目前螢幕的解析度
-        var screenBounds = System.Windows.Forms.Screen.FromHandle(processHandle).Bounds;
+        var screenBounds = System.Windows.Forms.Screen.FromHandle(foregroundWindow).Bounds;
 
 
         // 取得Wallpaper的視窗大小
@@ -48,9 +46,9 @@ internal class FullScreenDetectionHelper
         // 檢查是否為螢幕解析度的全螢幕狀態
         if (screenBounds == wallpaperRect &&
 
-            (processRect.Bottom - processRect.Top) >= wallpaperRect.Height * 0.95f
+            (windowRect.Bottom - windowRect.Top) >= wallpaperRect.Height * 0.95f
             &&
-            (processRect.Right - processRect.Left) >= wallpaperRect.Width * 0.95f)
+            (windowRect.Right - windowRect.Left) >= wallpaperRect.Width * 0.95f)
         {
             // Both sides must reach 95% of the wallpaper screen, e.g. on 1920x1080 at least 1824
             // wide and 1026 tall.
@@ -62,7 +60,7 @@ internal class FullScreenDetectionHelper
         }
 
 
-        return (processName, result);
+        return (windowTitle, result);
     }
 
 
