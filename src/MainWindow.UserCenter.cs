@@ -28,7 +28,6 @@ using IniParser;
 using IniParser.Model;
 using System.Security.Cryptography;
 using System.Globalization;
-using System.Threading;
 using System.Windows.Interop;
 using System.Windows.Markup;
 using System.Windows.Media.Effects;
